@@ -1,0 +1,7 @@
+namespace Rendavan.Beans
+{
+	public enum RepositoryTypes
+	{
+		UNKNOWN, SUPPORTCENTER, LOCAL, PRELOAD,
+	}
+}

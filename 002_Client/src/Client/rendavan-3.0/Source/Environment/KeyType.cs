@@ -1,0 +1,9 @@
+using System;
+
+namespace Rendavan.Environment
+{
+	public enum KeyType
+	{
+		str, strArray,
+	}
+}

@@ -1,0 +1,7 @@
+namespace Rendavan.FileDownloader
+{
+	public enum DOWNLOADING_STATES
+	{
+		IDLE, DOWNLOADING,
+	}
+}

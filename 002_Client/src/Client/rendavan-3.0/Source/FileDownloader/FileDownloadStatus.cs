@@ -1,0 +1,13 @@
+namespace Rendavan.FileDownloader
+{
+	public enum FileDownloadStatus
+	{
+		BeginDownloaded,
+		DownLoadFinished,
+		AlreadyDownloaded,
+		NotFoundAlready,
+		Failed,
+		Cancel,
+		NeedRetryAgain,
+	}
+}

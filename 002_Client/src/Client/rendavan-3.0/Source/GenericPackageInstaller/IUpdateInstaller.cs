@@ -1,0 +1,7 @@
+namespace Rendavan.GenericPackageInstaller
+{
+	public interface IUpdateInstaller
+	{
+		bool InstallUpdate();
+	}
+}

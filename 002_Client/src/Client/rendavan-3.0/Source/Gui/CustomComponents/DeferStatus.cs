@@ -1,0 +1,7 @@
+namespace Rendavan.Gui.CustomComponents
+{
+	public enum DeferStatus
+	{
+		CANNOTDEFFER, CHECKED, UNCHECKED,
+	}
+}

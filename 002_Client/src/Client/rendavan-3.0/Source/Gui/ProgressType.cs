@@ -1,0 +1,7 @@
+namespace Rendavan.Gui
+{
+	public enum ProgressType
+	{
+		SEARCH, DOWNLOADING, INSTALL,
+	}
+}

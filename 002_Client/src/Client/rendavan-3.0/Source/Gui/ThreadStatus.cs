@@ -1,0 +1,11 @@
+namespace Rendavan.Gui
+{
+	public enum ThreadStatus
+	{
+		SafeClose,
+		CriticalProcessRunning,
+		CancelingCriticalProcess,
+		CancelSuccessful,
+		ProcessFinishedAlready,
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Rendavan.Gui.Util
+{
+	public delegate void showErrMsgDelegate(Exception e);
+}
