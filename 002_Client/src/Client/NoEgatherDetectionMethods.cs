@@ -9,7 +9,6 @@ using Rendavan.Environment;
 using System.Management;
 using Telrevex.XmlPackageProcessor;
 
-using Rendavan.Engine.Package;
 
 namespace Rendavan.Gur
 {

@@ -108,9 +108,9 @@ namespace Rendavan.Gur
     		switch (inf)
     		{
     			case 0: 
-    			case 1: resultBuilder.Append(blanc + "-"+Id+"("+Eval+")"+Environment.NewLine);break;
-    			case 2: resultBuilder.Append(blanc + "-"+Id+"("+Eval+"), "+NodeValue+Environment.NewLine);break;
-    			case 3: resultBuilder.Append(blanc + "-"+Id+"("+Eval+"), "+NodeValue+", "+NodePath+Environment.NewLine);break;
+    			case 1: resultBuilder.Append(blanc + "-"+Id+"("+Eval+")"+System.Environment.NewLine);break;
+    			case 2: resultBuilder.Append(blanc + "-"+Id+"("+Eval+"), "+NodeValue+System.Environment.NewLine);break;
+    			case 3: resultBuilder.Append(blanc + "-"+Id+"("+Eval+"), "+NodeValue+", "+NodePath+System.Environment.NewLine);break;
     		}
 			
     		for(int j=0;j<S;j++)

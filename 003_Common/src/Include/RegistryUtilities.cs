@@ -11,7 +11,7 @@ namespace Telrevex.Util
 		/// <summary>
 		/// 根键
 		/// </summary>
-		public enum REGUTIL_KEYS {HKCR, HKCU, HKLM, HKU, HKCC};
+		public enum REGUTIL_KEYS {HKCR, HKCU, HKLM, HKU, HKCC, HKEY_LOCAL_MACHINE = HKLM, HKEY_CURRENT_USER = HKCU, REGUTIL_KEY_HKEY_LOCAL_MACHINE = HKLM};
 
 
 		public RegistryUtilities()

@@ -20,7 +20,7 @@ namespace Rendavan.Coreq
 		{
 			Update[] ups = updatesInPickList.ToArray(typeof(Update)) as Update[];
 			foreach (Update u in ups)
-				if (u.Status.Equals(UpdateStatus.UNPROCESSED))
+				if (u.Status.Equals(UpdateStatus.CANDIDATE))
 				{
 					try
 					{
@@ -36,7 +36,7 @@ namespace Rendavan.Coreq
 
 		private void UpdateDatabaseStatus(Update update)
 		{
-			if (update.Status.Equals(UpdateStatus.UNPROCESSED))
+			if (update.Status.Equals(UpdateStatus.CANDIDATE))
 			{
 				try
 				{

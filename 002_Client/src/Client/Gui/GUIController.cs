@@ -880,7 +880,7 @@ namespace Rendavan.Gui
 				logger.Info("Error contacting the Content Server.", e);
 				this.mainframe.Invoke(new MethodInvoker(ShowMessage));
 			}
-			else if (e is UnknownException)
+			else if (e is Telrevex.Helpcenter.Quest.UnknownException)
 			{
 				this.message = ResourceManager.GetString("QUEST_UNAVAILABLE_MESSAGE");
 				this.title = ResourceManager.ProductName;

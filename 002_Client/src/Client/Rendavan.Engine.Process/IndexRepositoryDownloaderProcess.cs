@@ -8,7 +8,6 @@ using Rendavan.Sdk.Event;
 using Rendavan.Util.Log;
 
 using Telrevex.FileDownloader;
-using Telrevex.PackageManager;
 using Telrevex.UNC_Authenticator;
 using Telrevex.Util;
 using Telrevex.Util.Log;

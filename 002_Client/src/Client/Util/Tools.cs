@@ -19,7 +19,8 @@ namespace Rendavan.Gui.Util
 		extern static int KillProcess(string process);
 		private const string SPLASH_PROC_NAME = "rendavan.exe";
 
-		public enum Vendor { INVALID, EVRITRA, THINK }
+		public enum Vendor { INVALID, EVRITRA, THINK, OTHER = INVALID }
+		public const int NORMAL = 5;
 		public enum YesNo { YES, NO }
 
 		public enum SchedulerLockOption { SHOW, HIDE, DISABLE }
@@ -113,6 +114,11 @@ namespace Rendavan.Gui.Util
 			tmp.Dispose();	
 			return new Size((int)Math.Ceiling(maxSize.Width)+30
 				,(int)Math.Ceiling(maxSize.Height)+10);
+		}
+
+		public static int ArrangeItem(Control c, int y)
+		{
+			return ArrangeItem(c, y, 0);
 		}
 
 		public static int ArrangeItem(Control c, int y, int gap)

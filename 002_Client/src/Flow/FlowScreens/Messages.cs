@@ -38,7 +38,9 @@ namespace Rendavan.Gui.FlowScreens
 			INFORMATION,
 			LICENSE,
 			RETRY,
-			INSTALLNOW
+			INSTALLNOW,
+			MESSAGE_ERROR = ERROR,
+			MESSAGE_INFORMATION = INFORMATION
 		}
 
 		private RendavanLogger logger = RendavanLogger.Instance;

@@ -3,6 +3,7 @@ using System.Collections;
 using Rendavan.Engine.Process;
 using Rendavan.Environment;
 using Telrevex.Helpcenter;
+using LocalRepository = Telrevex.Helpcenter.LocalRepository;
 using Rendavan.Gui;
 
 namespace Rendavan.Engine.Task

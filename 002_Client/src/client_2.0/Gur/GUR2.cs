@@ -1,17 +1,14 @@
 using System;
 using System.ServiceProcess;
 using System.IO;
-using Ibm.ThinkVantage.Common.Install;
+using Telrevex.Util.Log;
 using System.Diagnostics;
 using Rendavan.Util;
 using Rendavan.Util.Log;
-using Rendavan.Install;
-using Rendavan.Connection;
 using Rendavan.Egather;
 using Rendavan.Environment;
 using Rendavan.Beans;
 using Telrevex.XmlPackageProcessor;
-using Telrevex.FileOperations;
 
 
 namespace Rendavan.Gur

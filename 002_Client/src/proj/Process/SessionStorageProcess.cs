@@ -3,7 +3,6 @@ using System.Collections;
 using Rendavan.Util.Log;
 using Rendavan.Beans;
 using Rendavan.Sdk.Event;
-using Rendavan.Persistence;
 
 using Rendavan.GenericPackageInstaller;
 

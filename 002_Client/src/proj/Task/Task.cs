@@ -8,7 +8,6 @@ using Rendavan.Gui.Util;
 using System.Threading;
 
 using Telrevex.ConnectionSettings;
-using Rendavan.Persistence;
 using Rendavan.Util;
 using Rendavan.Beans;
 using Rendavan.Engine.Process;

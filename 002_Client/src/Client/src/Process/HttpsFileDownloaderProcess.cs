@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Telrevex.FileDownloader;
-using Rendavan.Engine.Session;
 using Rendavan.Environment;
 using Rendavan.Sdk.Event;
 using Telrevex.ConnectionSettings;
@@ -202,7 +201,7 @@ namespace Rendavan.Engine.Process
 		public static void  Main()
 		{
 			HttpsFileDownloaderProcess downloader = new HttpsFileDownloaderProcess();
-			Rendavan.Engine.Session.Session sess = new Rendavan.Engine.Session.Session();
+			Rendavan.Engine.Session sess = new Rendavan.Engine.Session();
 			sess.UpdateRequest = HttpsFileDownloaderProcess.getAnUpdatesList();
 			downloader.session = sess;
 

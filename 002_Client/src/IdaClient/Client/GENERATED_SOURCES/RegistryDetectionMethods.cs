@@ -5,7 +5,6 @@ namespace Rendavan.Gur
 		using Rendavan.Environment;
 		using Rendavan.Util.Log;
 		using Telrevex.Util.Log;
-		using Telrevex.RegistryDetector;
 
 	public class RegistryDetectionMethods 
 	{

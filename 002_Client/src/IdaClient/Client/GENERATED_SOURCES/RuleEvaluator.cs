@@ -5,7 +5,6 @@ using Rendavan.Egather;
 using Telrevex.Util;
 using Telrevex.Util.Log;
 using Rendavan.Util.Log;
-using Telrevex.RegistryDetector;
 
 using Rendavan.Beans;
 

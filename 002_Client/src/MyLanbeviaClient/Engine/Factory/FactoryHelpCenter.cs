@@ -1,4 +1,3 @@
-using Rendavan.Common;
 using Rendavan.Engine.Process;
 using Rendavan.Environment;
 

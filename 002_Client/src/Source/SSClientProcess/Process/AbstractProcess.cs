@@ -1,8 +1,4 @@
 using Rendavan.Util.Log;
-using Rendavan.Util.Telrevex;
-using Rendavan.FileTransfer;
-using Rendavan.UNC;
-using Rendavan.NET;
 using Rendavan.Environment;
 using Rendavan.Sdk.Event;
 

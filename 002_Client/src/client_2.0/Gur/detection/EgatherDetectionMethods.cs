@@ -4,7 +4,6 @@ using System.Management;
 
 using Telrevex.Util.Log;
 using Telrevex.Util;
-using Telrevex.Util.Exceptions;
 using Rendavan.Util.Log;
 using Rendavan.Egather;
 using Rendavan.Environment;

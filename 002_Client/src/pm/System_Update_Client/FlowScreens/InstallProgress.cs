@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Rendavan.Gui.Util;
 using Rendavan.Util.Log;
-using PickList;
+using PickListMode = Rendavan.Gui.FlowScreens.PickList.PickListMode;
 using Rendavan.Gui.CustomComponents;
 using Rendavan.Billboard;
 

@@ -177,7 +177,7 @@ namespace Telrevex.Helpcenter.LocalRepository
 						// Set Descriptor properties
 						nextDescriptor.Size = currFileSize;
 						nextDescriptor.FileName = currFileShortName;						
-						nextDescriptor.Url = fullnameLower.Substring(shareNameLower.Length);
+						nextDescriptor.Url = fullnameLower.Substring(shareNameLower.Length).Replace('/', '\\');
 						nextDescriptor.Url = nextDescriptor.Url.StartsWith("\\")?nextDescriptor.Url:"\\" + nextDescriptor.Url;
 
 						FileList.Add(nextDescriptor);

@@ -93,7 +93,7 @@ namespace Rendavan.Engine.Process
         public override void Start()
         {
             Update u = new Update();
-            Rendavan.Util.DataBase dataBase = Rendavan.Util.DataBase.Instance;
+            Rendavan.Engine.DataBase dataBase = Rendavan.Engine.DataBase.Instance;
             updatesResponse = new System.Collections.ArrayList();
 
             string installCommand = string.Empty;

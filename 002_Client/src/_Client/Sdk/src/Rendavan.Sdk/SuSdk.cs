@@ -10,8 +10,6 @@ using Rendavan.Util.Log;
 using Rendavan.Beans;
 using Rendavan.Environment;
 using Rendavan.Nls;
-using Rendavan.Net;
-using Rendavan.Util.Win;
 using Rendavan.Engine.Task;
 using Rendavan.Sdk.Exceptions;
 
@@ -19,6 +17,7 @@ using Tvsdk = Rendavan.Sdk.Event;
 using Microsoft.Win32;
 
 using Telrevex.Helpcenter;
+using LocalRepository = Telrevex.Helpcenter.LocalRepository;
 using Telrevex.FileDownloader;
 using Telrevex.XmlPackageProcessor;
 using System.Diagnostics;

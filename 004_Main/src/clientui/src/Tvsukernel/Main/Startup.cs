@@ -9,40 +9,27 @@ using Microsoft.Win32;
 
 using Rendavan.CommandLine;
 using Rendavan.Gui;
-using Rendavan.Gui.Dialogs;
-using Rendavan.Gui.Flow;
 using Rendavan.Gui.FlowScreens;
-using Rendavan.Gui.Setting;
 
 using Rendavan.Liveupdate;
-using Rendavan.Setting;
-using Rendavan.Structures;
 
-using Telrevex.Data;
-using Telrevex.Logger;
 using Rendavan.Util;
 using Rendavan.GenericPackageInstaller;
 
-using Logger=Telrevex.Logger;
 using TelrevexUtil = Telrevex.Util.StringUtilities;
 using ResourceManager = Rendavan.Gui.Util.ResourceManager;
 
 using Telrevex.Util;
-using Telrevex.Resource;
 
 using System.Diagnostics;
 using Rendavan.Sdk;
 using System.Xml.Serialization;
-using Rendavan.Scheduler;
-using Rendavan.SchedulerNotification;
 
 using Rendavan.Environment;
 
-using Rendavan.Recovery;
 using Application=System.Windows.Forms.Application;
 using Rendavan.Gui.CustomComponents;
 using System.Threading;
-using Rendavan.RebootNotification;
 
 namespace Rendavan {
   public class Startup {

@@ -6,24 +6,19 @@ using System.Runtime.InteropServices;
 using System.Threading;
 
 using Rendavan.Beans;
-using Rendavan.Beans.Upnp;
 using Rendavan.Egather;
 using Rendavan.Environment;
 using Rendavan.Sdk.Event;
-using Rendavan.Sdk.Report;
 using Rendavan.Util;
 using Rendavan.Util.Log;
-using Rendavan.Util.Upnp;
-using Rendavan.Util.Ops;
 using Rendavan.UNC_Authenticator;
 
-using Telrevex.Download;
 using Telrevex.LocalRepositoryDatabase;
 using Telrevex.UNC_Authenticator;
 using Telrevex.Util;
-using Telrevex.Util.Guid;
 using Telrevex.Util.Log;
 using Telrevex.Helpcenter;
+using LocalRepositoryIndexProcessor = Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
 using Telrevex.Helpcenter.LocalRepository;
 using Telrevex.Helpcenter.Quest;
 

@@ -119,11 +119,11 @@ namespace Rendavan.Beans
         public void LoadCoreqDependency()
         {
             coreqUpdates = null;
-            string backupDir = Environment.CurrentDirectory;
+            string backupDir = System.Environment.CurrentDirectory;
 
             try
             {
-                Environment.CurrentDirectory = update.LocalPath;
+                System.Environment.CurrentDirectory = update.LocalPath;
                 gur = GUR2.CreateGur(update);
                 detectInstalled = gur.EvaluateDetectInstall();
 
@@ -146,7 +146,7 @@ namespace Rendavan.Beans
             }
             finally
             {
-                Environment.CurrentDirectory = backupDir;
+                System.Environment.CurrentDirectory = backupDir;
             }
         }
 

@@ -1,0 +1,175 @@
+/*
+ * Stand-in for tvsutil.dll, the product's native helper library (Windows only, not shipped here).
+ * Built as libtvsutil.so and loaded by Mono through the <dllmap> entries in rendavan.exe.config.
+ *
+ *   void CleanTemp(void)                   empties <install directory>/session/temp, the program's temp folder
+ *   int  KillProcess(const char16 *name)   ends this machine's processes of that name, other than the caller;
+ *                                          returns how many were ended
+ *   int  GetSystemInfoData(char16 *out)    writes this machine's security code (its machine id) into out
+ *
+ * Strings are UTF-16, as the callers declare them with CharSet.Unicode.
+ */
+#include <ctype.h>
+#include <dirent.h>
+#include <fcntl.h>
+#include <signal.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <sys/stat.h>
+#include <unistd.h>
+
+#define INSTALL_KEY_VALUES "/etc/mono/registry/LocalMachine/software/evritra/system update/values.xml"
+
+static void to_utf8(const uint16_t *in, char *out, size_t size)
+{
+	size_t n = 0;
+	for (; in && *in && n + 1 < size; in++)
+		out[n++] = (*in < 0x80) ? (char)*in : '?';
+	out[n] = 0;
+}
+
+/* Reads the install directory the way the program does: HKLM SOFTWARE\Evritra\System Update, InstallationDir. */
+static int install_directory(char *out, size_t size)
+{
+	char buf[8192];
+	FILE *f = fopen(INSTALL_KEY_VALUES, "r");
+	size_t len;
+	char *p, *start, *end;
+	if (!f)
+		return 0;
+	len = fread(buf, 1, sizeof(buf) - 1, f);
+	fclose(f);
+	buf[len] = 0;
+	p = strstr(buf, "name=\"InstallationDir\"");
+	if (!p || !(start = strchr(p, '>')) || !(end = strstr(start, "</value>")))
+		return 0;
+	start++;
+	if ((size_t)(end - start) >= size)
+		return 0;
+	memcpy(out, start, end - start);
+	out[end - start] = 0;
+	for (p = out; *p; p++)
+		if (*p == '\\')
+			*p = '/';
+	return out[0] != 0;
+}
+
+static void remove_tree(const char *path, int keep_self)
+{
+	DIR *d = opendir(path);
+	struct dirent *e;
+	char child[4096];
+	if (d) {
+		while ((e = readdir(d)) != NULL) {
+			if (!strcmp(e->d_name, ".") || !strcmp(e->d_name, ".."))
+				continue;
+			snprintf(child, sizeof(child), "%s/%s", path, e->d_name);
+			remove_tree(child, 0);
+		}
+		closedir(d);
+		if (!keep_self)
+			rmdir(path);
+	} else if (!keep_self) {
+		unlink(path);
+	}
+}
+
+void CleanTemp(void)
+{
+	char dir[4096], temp[4200];
+	size_t n;
+	if (!install_directory(dir, sizeof(dir)))
+		return;
+	n = strlen(dir);
+	snprintf(temp, sizeof(temp), "%s%ssession/temp", dir, (n && dir[n - 1] == '/') ? "" : "/");
+	remove_tree(temp, 1);
+}
+
+static const char *base_name(const char *path)
+{
+	const char *slash = strrchr(path, '/');
+	const char *back = strrchr(path, '\\');
+	if (back > slash)
+		slash = back;
+	return slash ? slash + 1 : path;
+}
+
+/* name matches "x.exe" or "x" against a process's own name or the program it runs (mono x.exe). */
+static int same_name(const char *candidate, const char *name)
+{
+	size_t c = strlen(candidate), n = strlen(name);
+	if (!strcasecmp(candidate, name))
+		return 1;
+	if (n > 4 && !strcasecmp(name + n - 4, ".exe") && c == n - 4 && !strncasecmp(candidate, name, c))
+		return 1;
+	return 0;
+}
+
+static int process_has_name(int pid, const char *name)
+{
+	char path[64], cmd[8192];
+	int fd;
+	ssize_t len, i;
+	snprintf(path, sizeof(path), "/proc/%d/cmdline", pid);
+	fd = open(path, O_RDONLY);
+	if (fd < 0)
+		return 0;
+	len = read(fd, cmd, sizeof(cmd) - 1);
+	close(fd);
+	if (len <= 0)
+		return 0;
+	cmd[len] = 0;
+	if (same_name(base_name(cmd), name))
+		return 1;
+	/* a managed program: the first argument that names an .exe */
+	for (i = strlen(cmd) + 1; i < len; i += strlen(cmd + i) + 1) {
+		size_t l = strlen(cmd + i);
+		if (l > 4 && !strcasecmp(cmd + i + l - 4, ".exe"))
+			return same_name(base_name(cmd + i), name);
+	}
+	return 0;
+}
+
+int KillProcess(const uint16_t *process)
+{
+	char name[1024];
+	DIR *d;
+	struct dirent *e;
+	int killed = 0, self = getpid();
+	to_utf8(process, name, sizeof(name));
+	if (!name[0] || !(d = opendir("/proc")))
+		return 0;
+	while ((e = readdir(d)) != NULL) {
+		int pid = atoi(e->d_name);
+		if (pid <= 0 || pid == self)
+			continue;
+		if (process_has_name(pid, name) && kill(pid, SIGKILL) == 0)
+			killed++;
+	}
+	closedir(d);
+	return killed;
+}
+
+int GetSystemInfoData(uint16_t *out)
+{
+	char id[256] = "";
+	FILE *f = fopen("/etc/machine-id", "r");
+	size_t i, n = 0;
+	if (!f)
+		f = fopen("/var/lib/dbus/machine-id", "r");
+	if (f) {
+		if (!fgets(id, sizeof(id), f))
+			id[0] = 0;
+		fclose(f);
+	}
+	if (!id[0] && gethostname(id, sizeof(id) - 1) != 0)
+		return 0;
+	for (i = 0; id[i] && n < 255; i++)
+		if (isalnum((unsigned char)id[i]))
+			out[n++] = (uint16_t)id[i];
+	out[n] = 0;
+	return n > 0;
+}
