@@ -50,6 +50,7 @@ namespace UNCRemoting
                     this.UNCEvent(this, new UNCEventArgs(UNCAction.LaunchIE, eventObj));
                     break;
                 default:
+                    this.UNCEvent(this, new UNCEventArgs(action, eventObj));
                     break;
             }
         }

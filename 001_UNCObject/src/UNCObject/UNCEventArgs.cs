@@ -13,8 +13,20 @@ namespace UNCRemoting
         GetSubFolder,
         QueryFile,
         LaunchIE,
+        CheckFileOrFolderExist,
 
-        None
+        None,
+
+        UNCDOWNLOAD = DownloadBean,
+        Download = DownloadFile,
+        PathExist = IsFileExist,
+        CheckFile = IsFileExist,
+        CheckFolder = IsFolderExist,
+        Files = GetFilesInFolder,
+        Folders = GetSubFolder,
+        FileStatus = QueryFile,
+        RUN_URL = LaunchIE,
+        ACT_NONE = LaunchIE
     }
 
     [Serializable]

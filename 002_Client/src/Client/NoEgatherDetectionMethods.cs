@@ -466,6 +466,9 @@ namespace Rendavan.Gur
                 String freeSpaceOfPrimaryPartitions = "";
                 bool PrimaryPartitionFound = false;
 
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix) // no WMI under Mono: the system drive
+                    freeSpaceOfPrimaryPartitions = ((UInt64)new DriveInfo("/").TotalFreeSpace / 1024 / 1024).ToString();
+                else
                 foreach (ManagementObject DiskDrive in new ManagementObjectSearcher("select * from Win32_DiskDrive").Get())
                 {
                     foreach (ManagementObject diskPartition in new ManagementObjectSearcher(
@@ -559,11 +562,16 @@ namespace Rendavan.Gur
             try
             {
                 // Step1: Sum up the total memory size
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix) // no WMI under Mono: the kernel's memory total
+                    actualMemorySizeSum = HostMemorySize();
+                else
+                {
                 ManagementObjectSearcher MyMOS = new ManagementObjectSearcher("Select * from Win32_PhysicalMemory");
                 ManagementObjectCollection MyMOC = MyMOS.Get();
                 foreach (ManagementObject MyMO in MyMOC)
                     if (MyMO["Capacity"] != null)
                         actualMemorySizeSum += UInt64.Parse(MyMO["Capacity"].ToString()) / 1024 / 1024;
+                }
 
                 // Some library cannot retrieve physical memory
                 if (actualMemorySizeSum == 0) return false;
@@ -607,6 +615,17 @@ namespace Rendavan.Gur
                 logger.Logger.Log(Level.ERROR, "Problem executing external detection file: _MemDetect", err);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Memory of this machine in MB, read from /proc/meminfo (MemTotal, in kB)
+        /// </summary>
+        private static UInt64 HostMemorySize()
+        {
+            foreach (string line in File.ReadAllLines("/proc/meminfo"))
+                if (line.StartsWith("MemTotal:"))
+                    return UInt64.Parse(line.Substring(9).Trim().Split(' ')[0]) / 1024;
+            return 0;
         }
         #endregion
 

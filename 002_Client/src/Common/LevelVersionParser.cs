@@ -56,7 +56,7 @@ namespace Rendavan.Gur
 				else if(pattern.EndsWith("."+FILLER) && !result)
 				{
 					rendavanLog.Logger.Log(Level.ALL,"Level Parser second check!!!");
-					if(val.StartsWith(pat.Substring(0,pat.Length-2)))result = true;
+					if(val.StartsWith(pat.Substring(0,pat.Length-1)))result = true;
 				}
 						
 			}

@@ -86,7 +86,7 @@ namespace Telrevex.FileDownloader
                 }
             }
             // not possible to calculate this value if is going to be downloaded from server
-            if (bean != null && this.TotalBytes >= Telrevex.Util.DiskUtilities.AvailableDiskSpace(Path.GetPathRoot(bean.LocalPath).Remove(2, 1))) {
+            if (bean != null && this.TotalBytes >= Telrevex.Util.DiskUtilities.AvailableDiskSpace(Path.GetPathRoot(bean.LocalPath).TrimEnd('\\'))) {
                 if (bean.LocalPath.StartsWith(DOUBLE_SLASHES)) {
                     this.logger.Log(Telrevex.Util.Log.Level.Info, "The disk space not enough exception was not thrown because the diskspace can not be calculated");
                 } else {

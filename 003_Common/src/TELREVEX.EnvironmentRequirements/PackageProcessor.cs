@@ -226,7 +226,6 @@ namespace Telrevex.XmlPackageProcessor
 		public static bool ValidateDescriptor(string descriptorPath, string schemaPath)
 		{
 			XmlTextReader reader = new XmlTextReader(descriptorPath);
-			reader.XmlResolver = null;
 			return XmlEngine.Validate(reader, schemaPath);
 		}
 		#endregion

@@ -730,8 +730,11 @@ namespace Rendavan.Engine.Process
 
             #endregion
             
+            //Off Windows the UI culture gives the native language
+            if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+                lcid = System.Globalization.CultureInfo.CurrentUICulture.LCID;
             //For compatibility of non-win7
-            if (System.Environment.OSVersion.Version.Major < 6)
+            else if (System.Environment.OSVersion.Version.Major < 6)
             {
                 idNativeLanguage = (GetSystemDefaultUILanguage() & 0xffff).ToString();
                 lcid = int.Parse(idNativeLanguage);

@@ -95,12 +95,12 @@ namespace Rendavan.Coreq
 
 		protected override Rendavan.Beans.Update[] ProcessUpdatesImplementation(Rendavan.Beans.Update[] updates)
 		{
-			updates = new LoadCoreqsProcessor().ProcessUpdates(updates);
-
-			rendavanLog.Logger.Log(Level.DEBUG, "Beginning Coreq process: Recieved " + updates.Length + "Updates");
 			Update[] returnValue = null;
 			try
 			{
+			updates = new LoadCoreqsProcessor().ProcessUpdates(updates);
+
+			rendavanLog.Logger.Log(Level.DEBUG, "Beginning Coreq process: Recieved " + updates.Length + "Updates");
 
 				if (cancel) return null;
 

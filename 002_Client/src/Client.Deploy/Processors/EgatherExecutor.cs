@@ -44,6 +44,8 @@ namespace Rendavan.Egather
 				System.Diagnostics.Process cmd = new System.Diagnostics.Process();
 
 				string parameters = ACTION_PARAM + command + ARGS_PARAM + arguments + DIRECTORY_PARAM + directory + INSTALL_TYPE_PARAM + TIMEOUT;
+				if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+					parameters = parameters.Replace("\\", "\\\\"); // Mono splits the line like a shell: keep the backslashes
 				System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(rendavanDirectory+windowsService, parameters);
 				startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 				startInfo.UseShellExecute = false;

@@ -102,6 +102,8 @@ namespace Rendavan.Engine
                                           + "\nArguments: " + arguments
                                           + "\nInstall type: " + type);
                 
+                // The service control is missing off Windows: go straight to the launcher
+                if (System.Environment.OSVersion.Platform != PlatformID.Unix) {
                 controller = new ServiceController("SUService", ".");
                 if (controller.Status == ServiceControllerStatus.StopPending) {
                     controller.WaitForStatus(ServiceControllerStatus.Stopped);
@@ -109,6 +111,7 @@ namespace Rendavan.Engine
                 else if (controller.Status != ServiceControllerStatus.Stopped) {
                     controller.Start();
                     controller.WaitForStatus(ServiceControllerStatus.Stopped);
+                }
                 }
 
                 if (reboot == RebootType.Boot) {
@@ -123,10 +126,12 @@ namespace Rendavan.Engine
                     }
                 }
                 
-                Process updateProcess = new Process();
+                System.Diagnostics.Process updateProcess = new System.Diagnostics.Process();
                 String cmd = ACTION_PARAM + command + ARGS_PARAM + arguments + DIRECTORY_PARAM + directory + INSTALL_TYPE_PARAM + type;
                 if (hideWindow)
                     cmd += HIDE_WINDOW;
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+                    cmd = cmd.Replace("\\", "\\\\"); // Mono splits the line like a shell: keep the backslashes
 
                 ProcessStartInfo psi = new ProcessStartInfo(rendavanDirectory + windowsService, cmd); 
                 psi.UseShellExecute = false;
@@ -141,7 +146,8 @@ namespace Rendavan.Engine
                 result = updateProcess.ExitCode;
 
                 updateProcess.Close();
-                controller.Close();
+                if (controller != null)
+                    controller.Close();
             }
             catch (Exception ex) {
                 logger.Severe("Error executing command: " + command, ex);

@@ -54,7 +54,7 @@ namespace Rendavan.ConnectionSettings
 
 					Telrevex.ConnectionSettings.ConnectionSettings css = new Telrevex.ConnectionSettings.ConnectionSettings();
 					css.Logger = RendavanLogger.Instance.Logger;
-					css.Owner = ResourceManager.MainFrame;
+					css.Owner = ResourceManager.MainFrame as System.Windows.Forms.Form;
 					css.DialogIcon = icon;
 					css.DialogTitle = DIALOG_TITLE;
 					css.DialogHeading = DIALOG_HEADING;

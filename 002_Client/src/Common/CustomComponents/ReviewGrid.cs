@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
 
-using Rendavan.DDM;
 using Rendavan.Util.Log;
 using Rendavan.Beans;
 using Rendavan.Gui.Util;
-using Rendavan.Gui.Properties;
 
 namespace Rendavan.Gui.CustomComponents
 {

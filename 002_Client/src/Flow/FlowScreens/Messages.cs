@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Rendavan.Gui.CustomComponents;
 using Rendavan.Gui.Util;
 using Rendavan.Util.Log;
-using Rendavan.Util.Config;
 
 namespace Rendavan.Gui.FlowScreens
 {

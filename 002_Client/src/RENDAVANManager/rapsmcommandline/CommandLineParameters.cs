@@ -128,7 +128,7 @@ namespace Rendavan.CommandLine
 		{
 			try
 			{
-				string rtype = u.Package.Reboot == null ? "default" : u.Package.Reboot.Type.ToString();
+				string rtype = u.Package.Reboot == null ? "default" : EnumText.Name(u.Package.Reboot.Type);
 			
 				bool fromLocalData = (u.RepositoryType == RepositoryTypes.LOCAL || u.RepositoryType == RepositoryTypes.PRELOAD) && StringUtilities.Compare(Rendavan.Environment.EnvironmentManager.Instance.IgnoreLocalLicense,"YES",true);
 				bool licenseAvailable = fromLocalData || !fromLocalData && u.LicenseAvailable;
@@ -581,7 +581,7 @@ namespace Rendavan.CommandLine
 				string MessageText = NlsResources.Instance.TranslatedStrings["REBOOT_BEFORE_INSTALL_MESSAGE"];
 				string Caption = Rendavan.Gui.Util.ResourceManager.ProductName;
 				string NoticeText = NlsResources.Instance.TranslatedStrings["REBOOT_NOTIFICATION_TEXT"];
-				if (Rendavan.Gui.FlowScreens.Messages.ShowStaticMessage(MessageText, Caption, NoticeText, Rendavan.Gui.FlowScreens.Messages.MessageType.QUESTION, false) == System.Windows.Forms.DialogResult.None)
+				if (Rendavan.Gui.FlowScreens.Messages.ShowStaticMessage(MessageText, Caption, NoticeText, Rendavan.Gui.FlowScreens.Messages.MessageType.QUESTION, false) == Rendavan.Gui.FlowScreens.Messages.MessageChoice.ACCEPT)
 				{
 					this.aTimer.Enabled = false;
 					this.aTimer.Close();
@@ -594,7 +594,7 @@ namespace Rendavan.CommandLine
 				string MessageText = NlsResources.Instance.TranslatedStrings["REBOOT_AFTER_INSTALL_MESSAGE"];
 				string Caption = Rendavan.Gui.Util.ResourceManager.ProductName;
 				string NoticeText = NlsResources.Instance.TranslatedStrings["REBOOT_NOTIFICATION_TEXT"];
-				if (Rendavan.Gui.FlowScreens.Messages.ShowStaticMessage(MessageText, Caption, NoticeText, Rendavan.Gui.FlowScreens.Messages.MessageType.QUESTION, false) == System.Windows.Forms.DialogResult.None)
+				if (Rendavan.Gui.FlowScreens.Messages.ShowStaticMessage(MessageText, Caption, NoticeText, Rendavan.Gui.FlowScreens.Messages.MessageType.QUESTION, false) == Rendavan.Gui.FlowScreens.Messages.MessageChoice.ACCEPT)
 					rebootNow = true;
 				else
 					rebootReqAfter = false;
@@ -706,7 +706,7 @@ namespace Rendavan.CommandLine
 					return;
 				
 
-				ConnectionSettings.ShowDialog = false;
+				Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog = false;
 				SearchForUpdates();
 				FilterUpdates();
 
@@ -866,7 +866,7 @@ namespace Rendavan.CommandLine
 			if (!iconClicked)
 			{
 				iconClicked = true;
-				ConnectionSettings.ShowDialog = true;
+				Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog = true;
 				ShowUpdates();
 				iconClicked = false;
 			}

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using Telrevex.Util.Java;
 
 namespace Telrevex.Nls
 {

@@ -46,7 +46,7 @@ namespace Telrevex.XmlPackageProcessor
 			reader.XmlResolver = null;
 			while (reader.Read())
 			{
-				if (reader.NodeType == XmlNodeType.ProcessingInstruction)
+				if (reader.NodeType == XmlNodeType.XmlDeclaration)
 				{
 					if ((pcd.PCDDescriptorVersion == "229") || (pcd.PCDDescriptorVersion == "200"))
 						pcd.PCDDescriptorVersion = "230";
@@ -254,7 +254,6 @@ namespace Telrevex.XmlPackageProcessor
 				myschema.Add(null, schemaReader);
 			
 				reader = new XmlValidatingReader(xml, XmlNodeType.Document, null);
-				reader.XmlResolver = null;
 				reader.Schemas.Add(myschema);
 				reader.ValidationType = ValidationType.Schema;
 
@@ -294,7 +293,6 @@ namespace Telrevex.XmlPackageProcessor
 				myschema.Add(null, schemaReader);
 
 				validatingReader = new XmlValidatingReader(reader);
-				validatingReader.XmlResolver = null;
 				validatingReader.Schemas.Add(myschema);
 				validatingReader.ValidationType = ValidationType.Schema;
 			

@@ -15,6 +15,8 @@ namespace Rendavan.Gur
         private static bool isWow64RedirectionEnabled = true;
         private static RendavanLogger logger = RendavanLogger.Instance;
         private static IntPtr Ptr = IntPtr.Zero;
+        // Kernel32 and Advapi32 are there only on Windows; elsewhere nothing is redirected
+        public static readonly bool IsWindowsHost = System.Environment.OSVersion.Platform != PlatformID.Unix && System.Environment.OSVersion.Platform != PlatformID.MacOSX;
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
@@ -71,7 +73,7 @@ namespace Rendavan.Gur
         {
             try
             {
-                if (Is64bitOS)
+                if (Is64bitOS && IsWindowsHost)
                     isWow64RedirectionEnabled = !Wow64DisableWow64FsRedirection(ref Ptr);
             }
             catch (Exception e)
@@ -84,7 +86,7 @@ namespace Rendavan.Gur
         {
             try
             {
-                if (Is64bitOS)
+                if (Is64bitOS && IsWindowsHost)
                     isWow64RedirectionEnabled = Wow64RevertWow64FsRedirection(Ptr);
             }
             catch(Exception e)

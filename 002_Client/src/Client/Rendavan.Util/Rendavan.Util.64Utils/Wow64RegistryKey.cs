@@ -102,6 +102,8 @@ namespace Rendavan.Gur
         /// <param name="valueName">值名</param>
         private static RegType GetRegValueType(string keyName, string subKeyName, string valueName)
         {
+            if (!Wow64.IsWindowsHost)
+                return GetRegValueTypeByRegistry(keyName, subKeyName, valueName);
             byte[] buf = new byte[0x100];
             uint type = 0;
             int keyValueLen = buf.Length;
@@ -162,6 +164,8 @@ namespace Rendavan.Gur
         /// <returns>true or false</returns>
         public static bool OpenRegKey(string keyName, string subKeyName)
         {
+            if (!Wow64.IsWindowsHost)
+                return OpenSubKeyByRegistry(keyName, subKeyName, false) != null;
             UIntPtr hKey = TransferKeyName(keyName);
             IntPtr phKey = IntPtr.Zero;
             int isKeyWOW64 = KEY_QUERY_VALUE;
@@ -187,6 +191,8 @@ namespace Rendavan.Gur
         /// <param name="valueName">值名</param>
         public static bool OpenRegKey(string keyName, string subKeyName, string valueName)
         {
+            if (!Wow64.IsWindowsHost)
+                return GetValueByRegistry(keyName, subKeyName, valueName) != null;
             UIntPtr hKey = TransferKeyName(keyName);
             IntPtr phKey = IntPtr.Zero;
             int isKeyWOW64 = KEY_QUERY_VALUE;
@@ -238,6 +244,8 @@ namespace Rendavan.Gur
 
             if (expectedType != GetRegValueType(keyName, subKeyName, valueName))
                 throw new Exception("The type is not matched");
+            if (!Wow64.IsWindowsHost)
+                return QueryRegValueByRegistry(keyName, subKeyName, valueName);
 
             if (RegOpenKeyExA(hKey, subKeyName, 0, isKeyWOW64, out phKey) == 0u)
             {
@@ -266,6 +274,8 @@ namespace Rendavan.Gur
 
         public static string QueryRegValueType(string keyName, string subKeyName, string valueName)
         {
+            if (!Wow64.IsWindowsHost)
+                return GetValueTypeNameByRegistry(keyName, subKeyName, valueName);
             string type = "";
             byte[] retValue = new byte[0];
             byte[] buf = new byte[0x100];
@@ -329,6 +339,94 @@ namespace Rendavan.Gur
                         return true;
             }
             return false;
+        }
+        #endregion
+
+        #region Reads through Microsoft.Win32.Registry where Advapi32 is missing
+        /// <summary>
+        /// Opens the sub key for reading, or returns null when it is not there.
+        /// With keepOpen the caller closes the key; otherwise it is closed here.
+        /// </summary>
+        private static RegistryKey OpenSubKeyByRegistry(string keyName, string subKeyName, bool keepOpen)
+        {
+            try
+            {
+                RegistryKey key = new Wow64RegistryKey().GetRegistryKeyObject(keyName).OpenSubKey(subKeyName);
+                if (key != null && !keepOpen)
+                    key.Close();
+                return key;
+            }
+            catch (Exception ee)
+            {
+                logger.Logger.Log(Level.WARNING, "OpenSubKey exception: " + ee.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The value as Microsoft.Win32.Registry returns it, or null when the key or the value is not there.
+        /// </summary>
+        private static object GetValueByRegistry(string keyName, string subKeyName, string valueName)
+        {
+            RegistryKey key = OpenSubKeyByRegistry(keyName, subKeyName, true);
+            if (key == null)
+                return null;
+            try
+            {
+                return key.GetValue(valueName);
+            }
+            finally
+            {
+                key.Close();
+            }
+        }
+
+        /// <summary>
+        /// The names QueryRegValueType gives: String, Byte[], Int32, String[], or "" when the value is not there.
+        /// </summary>
+        private static string GetValueTypeNameByRegistry(string keyName, string subKeyName, string valueName)
+        {
+            object value = GetValueByRegistry(keyName, subKeyName, valueName);
+            return value == null ? "" : value.GetType().Name;
+        }
+
+        /// <summary>
+        /// The registry type of the value, with the same answer as GetRegValueType when it can not be read.
+        /// </summary>
+        private static RegType GetRegValueTypeByRegistry(string keyName, string subKeyName, string valueName)
+        {
+            object value = GetValueByRegistry(keyName, subKeyName, valueName);
+            if (value is string)
+                return RegType.STRING;
+            if (value is byte[])
+                return RegType.BYTEARRAY;
+            if (value is int)
+                return RegType.INT32;
+            if (value is string[])
+                return RegType.STRINGARRAY;
+            if (GetRegistryValueLevel(keyName, subKeyName) == RegistryLevel.ComputerPreferences)
+                return RegType.UNKNOWN;
+            return RegType.STRING;
+        }
+
+        /// <summary>
+        /// The bytes RegQueryValueExA gives: ANSI string ended by NUL, 4 byte DWORD,
+        /// NUL separated strings ended by two NULs, raw bytes.
+        /// </summary>
+        private static byte[] QueryRegValueByRegistry(string keyName, string subKeyName, string valueName)
+        {
+            if (OpenSubKeyByRegistry(keyName, subKeyName, false) == null)
+                return new byte[0];
+            object value = GetValueByRegistry(keyName, subKeyName, valueName);
+            if (value == null)
+                return null;
+            if (value is byte[])
+                return (byte[])value;
+            if (value is int)
+                return BitConverter.GetBytes((int)value);
+            if (value is string[])
+                return Encoding.Default.GetBytes(String.Join("\0", (string[])value) + "\0\0");
+            return Encoding.Default.GetBytes(value.ToString() + "\0");
         }
         #endregion
 

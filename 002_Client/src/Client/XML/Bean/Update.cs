@@ -115,9 +115,9 @@ namespace Rendavan.Beans {
 
             packageProcessor.Schema = EnvironmentManager.InstallDirectory + schemaFileName;
             Package = packageProcessor.Package;
-            LocalPath = path.Substring(0, path.LastIndexOf(@"\") + 1);
-            FileName = path.Substring(path.LastIndexOf(@"\") + 1,
-            path.Length - path.Substring(0, path.LastIndexOf(@"\")).Length - 1);
+            LocalPath = path.Substring(0, path.LastIndexOfAny(@"\/".ToCharArray()) + 1);
+            FileName = path.Substring(path.LastIndexOfAny(@"\/".ToCharArray()) + 1,
+            path.Length - path.Substring(0, path.LastIndexOfAny(@"\/".ToCharArray())).Length - 1);
         }
 
         /// <summary>
@@ -185,6 +185,8 @@ namespace Rendavan.Beans {
             info.AddValue("xMLFileSize", xMLFileSize);
             info.AddValue("repositoryType", repositoryType);
             info.AddValue("repositoryLocation", repositoryLocation);
+            info.AddValue("xMLSHA256", xMLSHA256);
+            info.AddValue("displayLicense", displayLicense);
         }
 
         public bool IsSpecified

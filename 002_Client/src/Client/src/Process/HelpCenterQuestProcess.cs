@@ -269,7 +269,14 @@ namespace Rendavan.Engine.Process {
 		private void LaunchEgather() 
 		{
 			rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.INFO, "Launching Egather");
+			try
+			{
 			parser = EgatherManager.Egather;
+			}
+			catch (Exception e)
+			{
+				rendavanLogger.Severe("Egather failed, it is run again by the applicability rules", e);
+			}
 		}
 
 		private void DownloadCatalogDescriptorFile()	

@@ -275,7 +275,9 @@ namespace Rendavan.Engine.Process
 
             string strLanguage = string.Empty;
 
-            if (System.Environment.OSVersion.Version.Major < 6) //OS is kind of XP
+            if (System.Environment.OSVersion.Platform == PlatformID.Unix) //off Windows the UI culture gives it
+                language = System.Globalization.CultureInfo.CurrentUICulture.LCID;
+            else if (System.Environment.OSVersion.Version.Major < 6) //OS is kind of XP
             {
                 strLanguage = (GetSystemDefaultUILanguage() & 0xFFFF).ToString();
                 language = Int32.Parse(strLanguage);

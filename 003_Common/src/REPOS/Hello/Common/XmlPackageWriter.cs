@@ -81,12 +81,12 @@ namespace Telrevex.XmlPackageProcessor
 				//添加SeverityOverride元素
 				writeSeverityOverride(package.SeverityOverride, writer);
 
-				if (package.Vendor.VendorValue.Trim().Length > 0)
+				if (package.Vendor != null && package.Vendor.VendorValue.Trim().Length > 0)
 					writeVendor(package.Vendor, writer); //VendorElement
 				writeExtractCommand(package.ExtractCommand, writer); //ExtractCommandElement
-				if (package.ReleaseDate.Date.ToString().Length > 0)
+				if (package.ReleaseDate != null && package.ReleaseDate.Date.ToString().Length > 0)
 					writeReleaseDate(package.ReleaseDate, writer); //ReleaseDateElement
-				if (package.DiskSpaceNeeded.Space.ToString().Length > 0)
+				if (package.DiskSpaceNeeded != null && package.DiskSpaceNeeded.Space.ToString().Length > 0)
 					writeDiskSpaceNeeded(package.DiskSpaceNeeded, writer); //DiskSpaceNeededElement
 				writeReboot(package.Reboot, writer); //RebootElement
 				writeTargetApps(package.TargetApps, writer); //TargetAppsElement
@@ -136,7 +136,7 @@ namespace Telrevex.XmlPackageProcessor
 					logger.Log(Level.Finer, "Writing DetectVersion Element");
 
 					writer.WriteStartElement(detectVersion.ElementName);
-					writer.WriteAttributeString("type", detectVersion.Type.ToString());
+					writer.WriteAttributeString("type", EnumText.Name(detectVersion.Type));
 
 					switch (detectVersion.Type)
 					{
@@ -379,7 +379,7 @@ namespace Telrevex.XmlPackageProcessor
 				logger.Log(Level.Finer, "Writing ManualInstall Element");
 
 				writer.WriteStartElement(manualInstall.ElementName);
-				writer.WriteAttributeString("type", manualInstall.Type.ToString());
+				writer.WriteAttributeString("type", EnumText.Name(manualInstall.Type));
 				writer.WriteAttributeString("default", manualInstall.Default.ToString());
 				foreach (CmdlineElement cmdline in manualInstall.Cmdline)
 					writeCmdLine(cmdline, writer);
@@ -393,11 +393,11 @@ namespace Telrevex.XmlPackageProcessor
 				logger.Log(Level.Finer, "Writing Install Element");
 
 				writer.WriteStartElement(install.ElementName);
-				if (install.RCfailure != null)
+				if (install.ReturnType == ReturnCodeType.rcfailure)
 					writer.WriteAttributeString("rcfailure", install.RCfailure);
-				else if (install.RC != null)
+				else if (install.ReturnType == ReturnCodeType.rc)
 					writer.WriteAttributeString("rc", install.RC);
-				writer.WriteAttributeString("type", install.Type.ToString());
+				writer.WriteAttributeString("type", EnumText.Name(install.Type));
 				writer.WriteAttributeString("default", install.Default.ToString());
 
 				//这里读取的也有可能是标签"INFCmd"代表安装驱动。
@@ -952,7 +952,7 @@ namespace Telrevex.XmlPackageProcessor
 						writer.WriteComment(_comment);
 				}
 				writer.WriteStartElement(registryKeyValue.ElementName);
-				writer.WriteAttributeString("type", registryKeyValue.Type.ToString());
+				writer.WriteAttributeString("type", EnumText.Name(registryKeyValue.Type));
 				writeElementText("Key", registryKeyValue.Key, writer);
 				writeElementText("KeyName", registryKeyValue.KeyName, writer);
 				if (registryKeyValue.KeyValue != null)
@@ -998,7 +998,7 @@ namespace Telrevex.XmlPackageProcessor
 		{
 			if (list != null && list.Count > 0)
 			{
-				writer.WriteStartElement(list.Type.ToString());
+				writer.WriteStartElement(EnumText.Name(list.Type));
 				if (list.Type == FileListType.License || list.Type == FileListType.Readme)
 					writer.WriteAttributeString("default", list.Default.ToString());
 
@@ -1475,7 +1475,7 @@ namespace Telrevex.XmlPackageProcessor
 					case "Install":
 						writeInstall(element as InstallElement, writer);
 						break;
-					case "Unistall":
+					case "Uninstall":
 						writeUnistall(element as UninstallElement, writer);
 						break;
 					case "DetectInstall":
@@ -1490,7 +1490,7 @@ namespace Telrevex.XmlPackageProcessor
 					case "PublishingInfo":
 						writePublishingInfo(element as PublishingInfoElement, writer);
 						break;
-					case "CmdLine":
+					case "Cmdline":
 						writeCmdLine(element as CmdlineElement, writer);
 						break;
 					case "INFCmd":

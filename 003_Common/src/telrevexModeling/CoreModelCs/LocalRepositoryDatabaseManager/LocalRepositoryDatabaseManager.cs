@@ -97,7 +97,7 @@ namespace Telrevex.LocalRepositoryDatabase
                 {
                     connector.DoEvent(UNCAction.Download, toDownloadBean);
 
-                    DownloadStatus status = (DownloadStatus)connector.Current;
+                    UNCRemoting.DownloadStatus status = (UNCRemoting.DownloadStatus)connector.Current;
                     long bytedown = status.DownloadSize;
                     File.Copy(toDownloadBean.TempLocalPath, toDownloadBean.LocalPath, true);
 

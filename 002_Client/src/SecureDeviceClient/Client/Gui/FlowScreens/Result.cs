@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using Rendavan.Engine;
 using Rendavan.Util.Log;
 using Rendavan.Beans;
-using Rendavan.Context;
-using Rendavan.Logic;
 using Rendavan.Egather;
 using Rendavan.Gui.CustomComponents;
 using Rendavan.Gui.Util;  

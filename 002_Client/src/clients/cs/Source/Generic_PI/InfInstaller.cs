@@ -85,7 +85,7 @@ namespace Rendavan.GenericPackageInstaller
 						logger.Logger.Log(Level.DEBUG,"Values to use for the INF installation (the windows service is required)-> " +
 							"INF path: "+installCommands.InfFile+", "+"HardwareID: "+compatId);
 						
-						if(WindowsServiceInstaller.ExecuteInf(EnvironmentManager.InstallDirectory, installCommands.InfFile, compatId)!=0)
+						if(WindowsServiceInstaller.ExecuteInf(EnvironmentManager.InstallDirectory, installCommands.InfFile, compatId) > 0)
 						{
 							hardwareIDMatched = true;
 							logger.Logger.Log(Level.INFORM, string.Format("{0}update with hardware ID {1} was installed succesfully under windows service", update.Title, compatId));
@@ -102,7 +102,7 @@ namespace Rendavan.GenericPackageInstaller
 						{
 							logger.Info(string.Format("Installing {0} update with compatible id: {1}", update.Title, compatId));
 						 
-							if(WindowsServiceInstaller.ExecuteInfByCompatibleID(EnvironmentManager.InstallDirectory, installCommands.InfFile, compatId)!=0)
+							if(WindowsServiceInstaller.ExecuteInfByCompatibleID(EnvironmentManager.InstallDirectory, installCommands.InfFile, compatId) > 0)
 							{
 								hardwareIDMatched = true;
 								logger.Logger.Log(Level.INFORM, string.Format("{0}update with compatible hardware ID {1} was installed succesfully under windows service", update.Title, compatId));

@@ -43,8 +43,34 @@ namespace Rendavan.GenericPackageInstaller
 		public static uint Architecture()
 		{
 			SYSTEM_INFO systemInfo = new SYSTEM_INFO();
-			GetSystemInfo(ref systemInfo);
+			try
+			{
+				GetSystemInfo(ref systemInfo);
+			}
+			catch(System.Exception e)
+			{
+				if(!(e is System.DllNotFoundException || e is System.EntryPointNotFoundException))
+					throw;
+				// kernel32 is missing (Mono off Windows): the processor architecture of this machine
+				return HostArchitecture(RuntimeInformation.OSArchitecture);
+			}
 			return systemInfo.uProcessorInfo.wProcessorArchitecture;
+		}
+
+		private const uint PROCESSOR_ARCHITECTURE_INTEL = 0;
+		private const uint PROCESSOR_ARCHITECTURE_ARM = 5;
+		private const uint PROCESSOR_ARCHITECTURE_AMD64 = 9;
+		private const uint PROCESSOR_ARCHITECTURE_ARM64 = 12;
+
+		private static uint HostArchitecture(System.Runtime.InteropServices.Architecture architecture)
+		{
+			switch(architecture)
+			{
+				case System.Runtime.InteropServices.Architecture.X64: return PROCESSOR_ARCHITECTURE_AMD64;
+				case System.Runtime.InteropServices.Architecture.Arm: return PROCESSOR_ARCHITECTURE_ARM;
+				case System.Runtime.InteropServices.Architecture.Arm64: return PROCESSOR_ARCHITECTURE_ARM64;
+				default: return PROCESSOR_ARCHITECTURE_INTEL;
+			}
 		}
 	}
 }

@@ -144,6 +144,11 @@ namespace Rendavan.Engine.Process
 					logger.Logger.Log(Level.DEBUG, "The ANYDRV systrem variables is used, the application will start"
 						+ " searching the local repository from all drives.");
 
+				//WMI is not available off Windows: the mounted drives give the same facts
+				if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+					drvFound = SearchMountedDrives(isAnyDrv, strLocalRepLocation.Substring(strAnyDrive.Length), ref strFinalLocation);
+				else
+				{
 				SelectQuery selectQuery		= new SelectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType = 2 OR DriveType=3 OR DriveType=5");
 
 				ManagementObjectSearcher searcher	= new ManagementObjectSearcher(selectQuery);
@@ -194,6 +199,7 @@ namespace Rendavan.Engine.Process
 					{
 					}
 				}
+				}
 
 				if (drvFound)
 					//If a drive was found, overwrite the original location by the new local repository location, found in
@@ -217,6 +223,31 @@ namespace Rendavan.Engine.Process
 			}
 				
 			return strLocalRepLocation;
+		}
+
+		/// <summary>
+		/// Searches the local repository on the mounted drives (fixed drives only with ANYDRV).
+		/// </summary>
+		private bool SearchMountedDrives(bool isAnyDrv, string strRightDirectory, ref string strFinalLocation)
+		{
+			foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
+			{
+				bool isRemovable = drive.DriveType == System.IO.DriveType.Removable || drive.DriveType == System.IO.DriveType.CDRom;
+				if (!(isAnyDrv || isRemovable) || !(isRemovable || drive.DriveType == System.IO.DriveType.Fixed))
+					continue;
+				try
+				{
+					strFinalLocation = drive.Name.TrimEnd('/') + strRightDirectory;
+					Descriptor[] arrDescriptors = 
+						LocalRepositoryDatabaseManager.GetDescriptors(strFinalLocation, null, null, null, null, true);
+					if ((arrDescriptors != null) && (arrDescriptors.Length > 0))
+						return true;
+				}
+				catch (Exception  )
+				{
+				}
+			}
+			return false;
 		}
 
 		/// <summary>
@@ -334,7 +365,14 @@ namespace Rendavan.Engine.Process
 		{
 			logger.Logger.Log(Level.DEBUG,"Launching Egather");
 
+			try
+			{
 			EgatherParser eg = EgatherManager.Egather;
+			}
+			catch (Exception e)
+			{
+				logger.Logger.Log(Level.ERROR, "Egather failed, it is run again by the applicability rules", e);
+			}
 		}
 
 		public override void Cancel()

@@ -217,7 +217,7 @@ namespace Rendavan.Gur
 					{
 						if( !Wow64.Is64bitOS ||
 							(Wow64.Is64bitOS && Wow64.IsWow64RedirectionEnabled) )
-							subPath = Environment.GetFolderPath( Environment.SpecialFolder.ProgramFiles ) + @"\";
+							subPath = HostFolder( Environment.GetFolderPath( Environment.SpecialFolder.ProgramFiles ), "/opt" ) + @"\";
 						else
 						{
 							Wow64.EnableRedirection();
@@ -258,7 +258,7 @@ namespace Rendavan.Gur
 				case 6 : // "%WINDOWS%" 
 					try
 					{
-						subPath = Environment.GetEnvironmentVariable("windir") + @"\";
+						subPath = HostFolder( Environment.GetEnvironmentVariable("windir"), "/" ) + @"\";
 						subPath = ConvertToShortPath(subPath);
 					}
 					catch(Exception e)
@@ -269,7 +269,7 @@ namespace Rendavan.Gur
 				case 7 : // "%SYSTEM%" 
 					try
 					{
-                        subPath = Environment.GetFolderPath( Environment.SpecialFolder.System ) + @"\";
+                        subPath = HostFolder( Environment.GetFolderPath( Environment.SpecialFolder.System ), "/usr/lib" ) + @"\";
 						subPath = ConvertToShortPath(subPath);
 					}
 					catch(Exception e)
@@ -361,8 +361,19 @@ namespace Rendavan.Gur
 			{
 				stPathLongNamed = "";
 				Console.WriteLine( "Error: " + e.Message);
+				// no short names off Windows (kernel32 is missing): the path stays as it is
+				if( e is DllNotFoundException || e is EntryPointNotFoundException )
+					stPathLongNamed = path;
 			}
 			return stPathLongNamed;
+		}
+
+		/// <summary>
+		/// The folder, or where the host has none (Mono off Windows) the folder of this machine that takes its place.
+		/// </summary>
+		private static string HostFolder(string folder, string hostFolder)
+		{
+			return ( folder == null || folder == "" ) ? hostFolder : folder;
 		}
 	
 		/// <summary>

@@ -322,7 +322,7 @@ namespace Rendavan.Liveupdate
 
             par.Load(Path);
 
-            mainNode = par.FirstChild.LocalName;
+            mainNode = par.DocumentElement.LocalName;
             if (!mainNode.Equals(MainNodePackage) && !mainNode.Equals(MainNodeRoot))
                 throw new System.Exception("the main tag name is incorrect, it must be Root or Package");
 

@@ -1,0 +1,10 @@
+using Telrevex.FileDownloader;
+
+namespace Rendavan.FileDownloader
+{
+	public interface IGeneralDownloader
+	{
+		void Download(FileToDownloadBean bean, downloadingDelegate downDelegate);
+		void Stop();
+	}
+}
