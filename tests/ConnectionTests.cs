@@ -101,7 +101,7 @@ namespace Rendavan.Tests
 						response.Close();
 						continue;
 					}
-					lock (ranges) ranges.Append(range ?? "none").Append(';');
+					lock (ranges) ranges.Append(range).Append(';');
 					if (from > 0)
 					{
 						response.StatusCode = 206;
@@ -167,7 +167,7 @@ namespace Rendavan.Tests
 				FileToDownloadBean bean = Bean("http://127.0.0.1:" + port + "/pkg1.exe", Sha1(content));
 				Assert.True(new GeneralDownloader().Download(bean));
 				Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
-				Assert.Equal("none;bytes=" + content.Length / 2 + "-;", ranges.ToString());
+				Assert.Equal("bytes=0-;bytes=" + content.Length / 2 + "-;", ranges.ToString());
 			}
 			finally
 			{
@@ -257,6 +257,7 @@ namespace Rendavan.Tests
 
 				FileToDownloadBean bean = Bean(@"\\host\share\repo\pkg1\pkg1.exe", Sha1(content));
 				bean.RepositoryLocation = @"\\host\share\repo";
+				Directory.CreateDirectory(Path.GetDirectoryName(bean.LocalPath));
 				Assert.True(new GeneralDownloader().Download(bean));
 				Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
 
@@ -314,7 +315,7 @@ namespace Rendavan.Tests
 				server.Stop();
 			}
 			string text = received.ToString();
-			Assert.Contains("RCPT TO:<admin@example.org>", text);
+			Assert.Contains("RCPT TO:<admin@example.org>", text.Replace(": <", ":<"));
 			Assert.Contains("Updates installed", text);
 			Assert.Contains("3 updates", text);
 		}

@@ -50,12 +50,12 @@ namespace Rendavan.Gui.CustomComponents {
 			Image img = billboard != null ? billboard.BillboardImage : null;
 			if (img == null || Width <= 0 || Height <= 0)
 				return;
-			// Scale the image down to fit, keep its proportions and center it.
+			// Scale the image down to fit and keep its proportions.
 			float scale = Math.Min(1f, Math.Min((float) Width / img.Width, (float) Height / img.Height));
 			int w = (int) (img.Width * scale);
 			int h = (int) (img.Height * scale);
 			lock (img) {
-				e.Graphics.DrawImage(img, (Width - w) / 2, (Height - h) / 2, w, h);
+				e.Graphics.DrawImage(img, 0, 0, w, h);
 			}
 		}
 

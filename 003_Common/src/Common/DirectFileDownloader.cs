@@ -274,6 +274,7 @@ namespace Telrevex.FileDownloader {
 					return;
 				}
 				//Downloading the file
+				long startBytes = downloadedBytes;
 				DownloadFile(responseStream, stream);
 				//Checking whether the download needs to be cancelled
 				if((cancel)) {//Check to determine if this operation
@@ -281,6 +282,10 @@ namespace Telrevex.FileDownloader {
 				}
 				//Storing the last status code of the web response
 				responseStatus = (int)webResponse.StatusCode;
+				//A connection closed before the end of the body (Mono ends the stream without an error):
+				//not a success, the retry resumes from the bytes already written
+				if(stream != null && webResponse.ContentLength > 0 && downloadedBytes - startBytes < webResponse.ContentLength)
+					responseStatus = 0;
 				if (Logger.IsLoggeable(Level.Info))
 					Logger.Log(Level.Info, "Download for: " + fileBean.ServerPath + " finished with status code: " + responseStatus);
 				//Closing the streams for the reponse and local destination file

@@ -31,6 +31,7 @@ namespace Rendavan.Gui
 		private GUIController controller;
 		private Control currentcontrol;
 		private bool pauseandresume = false;
+		private NavigationPanel.DisableOptions shownoption = NavigationPanel.DisableOptions.None;
 
 		private delegate void SetScreenHandler(string screen, EventHandler[] eh);
 
@@ -277,7 +278,10 @@ namespace Rendavan.Gui
 
 			ShowScreen(newscreen);
 			masthead.Text = ResourceManager.GetString(screen);
-			navigationpanel.DisableItems = option;
+			// items hidden before the window is shown are never shown again by Mono's X11 driver
+			shownoption = option;
+			if (Visible)
+				navigationpanel.DisableItems = option;
 			SetFocusOnShowingScreen();
 
 			if (progressscreen != null)
@@ -343,7 +347,7 @@ namespace Rendavan.Gui
 			image.Image = ResourceManager.About;
 			image.SizeMode = PictureBoxSizeMode.AutoSize;
 
-			int y = (image.Image == null ? 0 : image.Height) + 10;
+			int y = (image.Image == null ? 0 : image.Image.Height) + 10;
 			product.Font = Tools.BoldFont;
 			product.Text = ResourceManager.ProductName;
 			product.Width = 380;
@@ -356,7 +360,7 @@ namespace Rendavan.Gui
 			ok.DialogResult = DialogResult.OK;
 			ok.Size = Tools.GetLineSize(ok);
 
-			int width = Math.Max(400, image.Image == null ? 0 : image.Width);
+			int width = Math.Max(400, image.Image == null ? 0 : image.Image.Width);
 			ok.Location = new Point(width - 10 - ok.Width, y);
 			product.Location = new Point(10, product.Location.Y);
 			version.Location = new Point(10, version.Location.Y);
@@ -382,6 +386,12 @@ namespace Rendavan.Gui
 		#endregion
 
 		#region Overrides
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
+			navigationpanel.DisableItems = shownoption;
+		}
+
 		/// <summary>
 		/// Asks the controller before closing: a running progress is stopped, or
 		/// the close waits until its critical part ends.

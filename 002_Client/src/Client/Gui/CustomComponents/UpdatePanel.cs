@@ -485,6 +485,9 @@ public class UpdatePanel : Panel
 	// must know about this change.
 	private void SelectionChanged(bool notifytab)
 	{
+		// An update that is not selected is not deferred either.
+		if (!check.Checked && defer.Checked)
+			defer.Checked = false;
 		UpdateType();
 		for (int i = 0; i < checkhandlers.Length; i++)
 		{
@@ -501,9 +504,16 @@ public class UpdatePanel : Panel
 			expandhandler(this, EventArgs.Empty);
 	}
 
+	// Deferring an update selects it: it is downloaded now, installed later.
 	private void AdjustDefer(Object sender, EventArgs args)
 	{
-		UpdateType();
+		if (defer.Checked && !check.Checked && ValidUpdate)
+		{
+			check.Checked = true;
+			SelectionChanged(true);
+		}
+		else
+			UpdateType();
 	}
 
 	// The handler of the url receives the url as sender.
@@ -516,12 +526,12 @@ public class UpdatePanel : Panel
 	// Keeps the details in line with the choices made on this panel.
 	private void UpdateType()
 	{
-		if (UpdateDeferStatus == DeferStatus.CHECKED && updatedetails.Update.Status.Equals(UpdateStatus.PICK_LIST))
-			updatedetails.Type = UpdateDetails.ReviewType.TODEFER;
-		else if (check.Checked)
-			updatedetails.Type = UpdateDetails.ReviewType.REVIEW;
-		else
+		if (!check.Checked)
 			updatedetails.Type = UpdateDetails.ReviewType.PICKLIST;
+		else if (UpdateDeferStatus == DeferStatus.CHECKED && updatedetails.Update.Status.Equals(UpdateStatus.PICK_LIST))
+			updatedetails.Type = UpdateDetails.ReviewType.TODEFER;
+		else
+			updatedetails.Type = UpdateDetails.ReviewType.REVIEW;
 	}
 
 	#endregion

@@ -38,8 +38,8 @@ namespace Rendavan.Billboard
 		private EnvironmentManager em = EnvironmentManager.Instance;
 		private BillboardLiveFeed lv;
 		private Billboard[] bills = new Billboard[]{new DefaultBillboard(), null, null, null};
-		private static string billboardPath = EnvironmentManager.InstallDirectory + 
-			@"session\billboard\";
+		private static string billboardPath = System.IO.Path.Combine(EnvironmentManager.InstallDirectory, 
+			System.IO.Path.Combine("session", "billboard")) + System.IO.Path.DirectorySeparatorChar;
 
 		private BillboardControl bc;
 

@@ -17,6 +17,8 @@ namespace Rendavan.FileDownloader
 	/// </summary>
 	public class GeneralDownloader : IGeneralDownloader
 	{
+		private const long RESET_PROGRESS = -999;
+
 		private RendavanLogger logger = RendavanLogger.Instance;
 
 		private HttpsFileDownloader httpsDownloader = null;
@@ -52,7 +54,12 @@ namespace Rendavan.FileDownloader
 				finally
 				{
 					if (bean.Status != DownloadStatus.Downloaded && bean.Status != DownloadStatus.AlreadyDownloaded)
+					{
 						dnsResolveErrorFlag = !IsHostResolved(bean.ServerPath);
+						//An update server download starts again from the beginning: rewind its progress
+						if (downDelegate != null)
+							downDelegate(RESET_PROGRESS);
+					}
 				}
 			}
 			else

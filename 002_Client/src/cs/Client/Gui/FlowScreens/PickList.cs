@@ -1061,7 +1061,7 @@ namespace Rendavan.Gui.FlowScreens
 			HtmlBuilder hb = new HtmlBuilder(this.extrasTabPanel, screenWidth);
 
 			//Save default image
-			String defaultImageFileName = imgFolderName + "\\" + "defaultextrasimage" + ".gif";
+			String defaultImageFileName = Path.Combine(imgFolderName, "defaultextrasimage" + ".gif");
 
 			if( !File.Exists(defaultImageFileName) )
 				ResourceManager.DefaultExtrasImage.Save(defaultImageFileName, System.Drawing.Imaging.ImageFormat.Gif);
@@ -1096,7 +1096,7 @@ namespace Rendavan.Gui.FlowScreens
 					imgFile = Path.Combine(tab4.UpdateDetails[i].Update.LocalPath, imgFile);
 				}
 				else
-					imgFile = imgFolderName + "\\" + "defaultextrasimage" + ".gif";
+					imgFile = Path.Combine(imgFolderName, "defaultextrasimage" + ".gif");
 
 				if(!smTb.ContainsKey(lang))
 					sumTxt = (string)smTb[tab4.UpdateDetails[i].Update.Package.Summary.Default.ToString().ToUpper()];
