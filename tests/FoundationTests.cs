@@ -4,6 +4,9 @@ using Rendavan.Gur;
 using Telrevex.Util.Log;
 using Xunit;
 
+// The tests share the registry, the install folder and the program's singletons: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Rendavan.Tests
 {
 	public class FoundationTests

@@ -6,7 +6,7 @@ namespace Rendavan.Util.Log
 {
 	/// <summary>
 	/// The application's logger: one TelrevexLogger on the file named by LogName,
-	/// at the level named by LogLevel. Both are read when the first record is written.
+	/// at the level named by LogLevel. Both are applied when the next record is written.
 	/// </summary>
 	public class RendavanLogger
 	{
@@ -43,6 +43,8 @@ namespace Rendavan.Util.Log
 		#region Fields
 
 		private TelrevexLogger logger = null;
+		private string appliedName = null;
+		private string appliedLevel = null;
 
 		#endregion
 
@@ -57,12 +59,20 @@ namespace Rendavan.Util.Log
 			{
 				lock (sync)
 				{
+					if (logger != null && LogName != appliedName)
+						Close();
 					if (logger == null)
 					{
+						appliedName = LogName;
 						string name = (LogName == null || LogName.Trim().Length == 0) ? "rendavan" : LogName.Trim();
 						if (Path.GetExtension(name).Length == 0)
 							name += ".log";
 						logger = new TelrevexLogger(Path.Combine(Path.GetTempPath(), name));
+						appliedLevel = null;
+					}
+					if (LogLevel != appliedLevel)
+					{
+						appliedLevel = LogLevel;
 						logger.CurrentLevel = ParseLevel(LogLevel);
 					}
 					return logger;
