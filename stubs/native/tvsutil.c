@@ -3,8 +3,9 @@
  * Built as libtvsutil.so and loaded by Mono through the <dllmap> entries in rendavan.exe.config.
  *
  *   void CleanTemp(void)                   empties <install directory>/session/temp, the program's temp folder
- *   int  KillProcess(const char16 *name)   ends this machine's processes of that name, other than the caller;
- *                                          returns how many were ended
+ *   int  KillProcess(const char16 *name)   ends this machine's processes of that name, other than the caller
+ *                                          and other instances of the caller's own program; returns how many
+ *                                          were ended
  *   int  GetSystemInfoData(char16 *out)    writes this machine's security code (its machine id) into out
  *
  * Strings are UTF-16, as the callers declare them with CharSet.Unicode.
@@ -140,7 +141,9 @@ int KillProcess(const uint16_t *process)
 	struct dirent *e;
 	int killed = 0, self = getpid();
 	to_utf8(process, name, sizeof(name));
-	if (!name[0] || !(d = opendir("/proc")))
+	/* The product's splash is a program of its own: when the caller itself runs the program of that name,
+	   the other processes of that name are instances of the caller, not a splash, and are left alone. */
+	if (!name[0] || process_has_name(self, name) || !(d = opendir("/proc")))
 		return 0;
 	while ((e = readdir(d)) != NULL) {
 		int pid = atoi(e->d_name);

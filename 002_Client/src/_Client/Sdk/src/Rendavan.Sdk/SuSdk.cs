@@ -459,7 +459,7 @@ namespace Rendavan.Sdk
 
             Updates.Add(update);
 
-            task = new DocsDownloadTask(env.IgnoreRMLicCRCSize);
+            task = new DocsDownloadTask(!env.IgnoreRMLicCRCSize);
             ((DocsDownloadTask)task).Readme = ReadmeFile;
             task.Request = Updates;
             task.StartExecution();
