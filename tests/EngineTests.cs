@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using Rendavan.Beans;
@@ -275,8 +276,7 @@ namespace Rendavan.Tests
 			string path = Path.Combine(work, folder + version) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(path);
 			string source = Directory.GetFiles(Path.Combine(server.Root, "stubs", folder)).First(f => f.EndsWith(".xml"));
-			string xml = File.ReadAllText(source);
-			File.WriteAllText(path + Path.GetFileName(source), xml.Replace("version=\"" + xml.Split('"')[9] + "\"", "version=\"" + version + "\""));
+			File.WriteAllText(path + Path.GetFileName(source), Regex.Replace(File.ReadAllText(source), "(<Package [^>]* version=\")[^\"]*", "${1}" + version));
 			Update update = new Update(path + Path.GetFileName(source));
 			update.LocalPath = path;
 			update.FileName = Path.GetFileName(source);
@@ -287,7 +287,8 @@ namespace Rendavan.Tests
 		[Fact]
 		public void DescriminatorDropsAnOlderDeferredVersionAndKeepsTheSameOneDeferred()
 		{
-			DataBase db = SuSdk.Instance.GetType() == null ? null : DataBase.Instance;
+			SuSdk sdk = SuSdk.Instance;
+			DataBase db = DataBase.Instance;
 			Update old = Candidate("updateserver/pkgs/srv01", "0.90"), same = Candidate("localrepo/loc01", "1.00");
 			db.Add(old);
 			db.Add(same);
@@ -300,7 +301,7 @@ namespace Rendavan.Tests
 			process.Start();
 			process.PostProcess();
 			Assert.Equal("loc01 1.00 DEFERRED,srv01 1.00 CANDIDATE", Ids(process.session.UpdateResponse.Cast<Update>().ToArray()));
-			Assert.Equal("srv01 0.90 NOT_SUPPORTED", Ids(SuSdk.Instance.GetUpdatesByStatus(UpdateStatus.NOT_SUPPORTED)));
+			Assert.Equal("srv01 0.90 NOT_SUPPORTED", Ids(sdk.GetUpdatesByStatus(UpdateStatus.NOT_SUPPORTED)));
 		}
 
 		[Fact]
