@@ -71,7 +71,7 @@ namespace Rendavan.Tests
 	{
 		private const string PREFERENCES = @"Software\Evritra\System Update\Preferences\";
 		private static readonly string[] KEYS = { @"UCSettings\General", @"UCSettings\HTTPSHelloSettings",
-			@"UCSettings\HTTPSPackageSettings", @"UCSettings\RunTime", @"UserSettings\General" };
+			@"UCSettings\HTTPSPackageSettings", @"UCSettings\RunTime", @"UCSettings\Connection", @"UserSettings\General" };
 		private const string MARKERS = "/tmp/rendavan-pkgs/";
 
 		private readonly Hashtable saved = new Hashtable();
@@ -129,7 +129,8 @@ namespace Rendavan.Tests
 		{
 			if (Directory.Exists(MARKERS))
 				Directory.Delete(MARKERS, true);
-			File.Delete(session + "updates.ser");
+			foreach (string file in new string[] { "updates.ser", "2373_Win7_DESC.xml", "catalog.xml", "system/SSClientCommon/3_0.xml" })
+				File.Delete(session + file);
 			foreach (string dir in new string[] { "temp", "tvsutemp", "loc01", "loc02", "srv01", "srv03" })
 				if (Directory.Exists(session + dir))
 					Directory.Delete(session + dir, true);
@@ -155,10 +156,8 @@ namespace Rendavan.Tests
 		[Fact]
 		public void HelloDownloadsTheLevelFileAndMapsThisSystem()
 		{
-			string level = session + "system" + Path.DirectorySeparatorChar + "SSClientCommon" + Path.DirectorySeparatorChar + "3_0.xml";
-			File.Delete(level);
 			SystemProperties system = SuSdk.Instance.GetSystemProperties();
-			Assert.True(File.Exists(level));
+			Assert.True(File.Exists(session + "system/SSClientCommon/3_0.xml"));
 			Assert.False(string.IsNullOrEmpty(system.Os));
 			Assert.Equal("en", system.OsLanguage);
 		}
