@@ -52,10 +52,12 @@ internet.Close();
 print("registry written");
 ' | grep -q "registry written" || { echo "the registry could not be written" >&2; exit 1; }
 
-# the command launcher and the egather inventory agent (stand-ins, managed programs run by Mono)
+# the command launcher, the egather inventory agent and the scheduler's setter (stand-ins, managed programs run by Mono)
 STUBS=$(cd "$(dirname "$0")" && pwd)
 dotnet build "$STUBS/RendavanCommandLauncher/RendavanCommandLauncher.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
 	|| { echo "RendavanCommandLauncher could not be built" >&2; exit 1; }
 dotnet build "$STUBS/ia/ia.csproj" -nologo -v q -o "$INSTALLDIR/egather" >/dev/null \
 	|| { echo "egather (ia.exe) could not be built" >&2; exit 1; }
+dotnet build "$STUBS/susetsched/susetsched.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
+	|| { echo "susetsched could not be built" >&2; exit 1; }
 echo "Installed in $INSTALLDIR/"

@@ -22,7 +22,7 @@
 #include <sys/stat.h>
 #include <unistd.h>
 
-#define INSTALL_KEY_VALUES "/etc/mono/registry/LocalMachine/software/evritra/system update/values.xml"
+#define INSTALL_KEY_VALUES "software/evritra/system update/values.xml"
 
 static void to_utf8(const uint16_t *in, char *out, size_t size)
 {
@@ -35,8 +35,11 @@ static void to_utf8(const uint16_t *in, char *out, size_t size)
 /* Reads the install directory the way the program does: HKLM SOFTWARE\Evritra\System Update, InstallationDir. */
 static int install_directory(char *out, size_t size)
 {
-	char buf[8192];
-	FILE *f = fopen(INSTALL_KEY_VALUES, "r");
+	char buf[8192], path[4096];
+	const char *store = getenv("MONO_REGISTRY_PATH");
+	FILE *f;
+	snprintf(path, sizeof(path), "%s/LocalMachine/%s", store ? store : "/etc/mono/registry", INSTALL_KEY_VALUES);
+	f = fopen(path, "r");
 	size_t len;
 	char *p, *start, *end;
 	if (!f)
