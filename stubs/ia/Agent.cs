@@ -5,6 +5,9 @@
 // this machine: /sys/class/dmi/id (vendor, model, BIOS, EC), the OS release and CPU width,
 // /sys/bus/pci and /sys/bus/usb devices as PnP hardware and compatible IDs, /sys/module and the
 // drivers recorded by the launcher's INF installs, /sys/block disks, the installed dpkg packages.
+// A machine without a DMI table (no /sys/class/dmi/id, e.g. a container) has its DMI fields read
+// from files of the same names (product_name, sys_vendor, bios_version, ...) in the folder dmi
+// beside ia.exe.
 // Exit codes: 0 written, 1 the output file could not be written, 2 internal error.
 using System;
 using System.Collections;
@@ -137,7 +140,9 @@ namespace Rendavan.Egather.Agent
 
 		private static string Dmi(string name)
 		{
-			return Read("/sys/class/dmi/id/" + name);
+			string table = Directory.Exists("/sys/class/dmi/id") ? "/sys/class/dmi/id" :
+				Path.Combine(Path.GetDirectoryName(Path.GetFullPath(typeof(Agent).Assembly.Location)), "dmi");
+			return Read(Path.Combine(table, name));
 		}
 
 		private static Hashtable OsRelease()
