@@ -175,6 +175,28 @@ namespace Rendavan.Tests
 			Assert.False(other.IsSpecified);
 		}
 
+		// /TELREVEX: the request file names the application whose updates are wanted (srv01 of the update server)
+		[Fact]
+		public void ActiveUpdateKeepsOnlyTheTargetApplicationsUpdates()
+		{
+			string xml = Path.Combine(dir, "request.xml");
+			File.WriteAllText(xml, "<?xml version=\"1.0\"?>\n<package><TargetApp>Evritra Companion</TargetApp>" +
+				"<ProcessList><P>companion.exe</P></ProcessList></package>");
+			LiveUpdate lu = new LiveUpdate();
+			Call(lu, "ParseDocument", xml);
+			DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+			while (!File.Exists(Path.Combine(root.FullName, "Rendavan.csproj")))
+				root = root.Parent;
+			string pkgs = Path.Combine(root.FullName, "stubs", "updateserver", "pkgs");
+			Update target = new Update(Path.Combine(pkgs, "srv01", "srv01.xml"));
+			target.Status = UpdateStatus.DEFERRED;
+
+			Assert.Equal(new string[] { "companion.exe" }, lu.ProcessList);
+			Assert.True((bool)Call(lu, "IsTargetAppUpdate", target));
+			Assert.True(target.IsSpecified);
+			Assert.False((bool)Call(lu, "IsTargetAppUpdate", new Update(Path.Combine(pkgs, "srv03", "srv03.xml"))));
+		}
+
 		[Fact]
 		public void ContinueAfterRebootRemovesItsRunValue()
 		{

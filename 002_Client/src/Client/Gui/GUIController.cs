@@ -453,6 +453,8 @@ namespace Rendavan.Gui
 		public void StartGUI(bool showsplash)
 		{
 			logger.Info("Starting GUI...");
+			if(showsplash)
+				Splasher.Show();
 			mainframe = new MainFrame();
 			logger.Info("MainFrame created successfully");
 			this.mainframe.SetController(this);

@@ -308,6 +308,7 @@ namespace Rendavan.Gui.Util
 
 		public static int KillSplash()
 		{
+			Splasher.Close();
 			return KillProcess(SPLASH_PROC_NAME);
 		}
 
