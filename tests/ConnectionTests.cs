@@ -1,12 +1,17 @@
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
+using Rendavan.Environment;
 using Rendavan.FileDownloader;
+using Telrevex.ConnectionSettings;
 using Telrevex.FileDownloader;
 using Telrevex.Notification;
 using Telrevex.UNC_Authenticator;
@@ -16,8 +21,8 @@ using Xunit;
 namespace Rendavan.Tests
 {
 	/// <summary>
-	/// Downloads over HTTP (loopback server), from a local folder and from a network share
-	/// through UNCServer.exe, with their CRC check and resume; mail notifications.
+	/// Downloads over HTTP (loopback server, directly or through an HTTP or SOCKS proxy), from a local
+	/// folder and from a network share through UNCServer.exe, with their CRC check and resume; mail notifications.
 	/// </summary>
 	[Collection("Connection")]
 	public class ConnectionTests : IDisposable
@@ -173,6 +178,107 @@ namespace Rendavan.Tests
 			{
 				listener.Close();
 			}
+		}
+
+		/// <summary>
+		/// Starts a proxy program on 127.0.0.1:port, names it in this user's Internet Settings with the
+		/// settings' proxy login and the server's name among the accepted domains, downloads pkg1.exe
+		/// from the loopback server (serverPort) by the name host and returns how the connection settings reached it.
+		/// </summary>
+		private CONNECTION_TYPE DownloadThroughProxy(string program, string arguments, int port, string proxyServer, string host, int serverPort)
+		{
+			const string PREFERENCES = @"Software\Evritra\System Update\Preferences\";
+			string[][] values = {
+				new string[] { PREFERENCES + @"UCSettings\HTTPSPackageSettings", "Domains" },
+				new string[] { PREFERENCES + @"UserSettings\Connection", "User" },
+				new string[] { PREFERENCES + @"UserSettings\Connection", "Password" } };
+			object[] saved = new object[values.Length];
+			for (int i = 0; i < values.Length; i++)
+				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(values[i][0]))
+					saved[i] = key == null ? null : key.GetValue(values[i][1]);
+			RegistryKey internet = Registry.CurrentUser.OpenSubKey(INTERNET_SETTINGS, true);
+			object enable = internet.GetValue("ProxyEnable"), server = internet.GetValue("ProxyServer");
+
+			Process proxy = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false });
+			HttpListener listener = Serve(serverPort, false, new StringBuilder());
+			try
+			{
+				for (int i = 0; i < 100 && !Listening(port); i++)
+					Thread.Sleep(100);
+				EnvironmentManager.Instance.HTTPSPackageDomains = new string[] { host };
+				EnvironmentManager.Instance.User = "rendavan";
+				EnvironmentManager.Instance.Password = "secret";
+				internet.SetValue("ProxyEnable", 1, RegistryValueKind.DWord);
+				internet.SetValue("ProxyServer", proxyServer);
+				ResetConnectionSettings();
+
+				string url = "http://" + host + ":" + serverPort + "/pkg1.exe";
+				FileToDownloadBean bean = Bean(url, Sha1(content));
+				Assert.True(new GeneralDownloader().Download(bean));
+				Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
+				return new Rendavan.ConnectionSettings.ConnectionSettings().GetConnectionForURL(url).ConnectionType;
+			}
+			finally
+			{
+				listener.Close();
+				proxy.Kill();
+				proxy.WaitForExit();
+				for (int i = 0; i < values.Length; i++)
+					using (RegistryKey key = Registry.LocalMachine.CreateSubKey(values[i][0]))
+						if (saved[i] != null)
+							key.SetValue(values[i][1], saved[i]);
+						else if (key.GetValue(values[i][1]) != null)
+							key.DeleteValue(values[i][1]);
+				if (enable == null) internet.DeleteValue("ProxyEnable", false); else internet.SetValue("ProxyEnable", enable);
+				if (server == null) internet.DeleteValue("ProxyServer", false); else internet.SetValue("ProxyServer", server);
+				internet.Close();
+				ResetConnectionSettings();
+			}
+		}
+
+		private static bool Listening(int port)
+		{
+			try { new TcpClient("127.0.0.1", port).Close(); return true; }
+			catch (SocketException) { return false; }
+		}
+
+		/// <summary>
+		/// The connection settings keep one connection per host and the stored proxy login for the
+		/// whole run: start them again from the settings, as a new run of the program does.
+		/// </summary>
+		private static void ResetConnectionSettings()
+		{
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+			Type type = typeof(Rendavan.ConnectionSettings.ConnectionSettings);
+			((Hashtable)type.GetField("connectionList", flags).GetValue(null)).Clear();
+			type.GetField("user", flags).SetValue(null, EnvironmentManager.Instance.User.Trim());
+			type.GetField("pssword", flags).SetValue(null, EnvironmentManager.Instance.Password.Trim());
+		}
+
+		[Fact]
+		public void HttpDownloadGoesThroughTheProxyWithTheStoredLogin()
+		{
+			// squid (Debian package squid) asking for a Basic login; the framework never sends a loopback
+			// address through a proxy, so the server is named update.rendavan.test in the proxy's own hosts file
+			int port = FreePort(), serverPort = FreePort();
+			File.WriteAllText(Path.Combine(work, "hosts"), "127.0.0.1 update.rendavan.test\n");
+			File.WriteAllText(Path.Combine(work, "passwd"), "rendavan:$apr1$rendavan$5vx9xEQU7Kwo8lsl1qdUX1\n");
+			File.WriteAllText(Path.Combine(work, "squid.conf"), string.Format(
+				"http_port 127.0.0.1:{0}\npid_filename none\ncache_log /dev/null\naccess_log none\ncache deny all\n" +
+				"shutdown_lifetime 0\nhosts_file {1}/hosts\nauth_param basic program /usr/lib/squid/basic_ncsa_auth {1}/passwd\n" +
+				"acl login proxy_auth REQUIRED\nhttp_access allow login\nhttp_access deny all\n" +
+				"request_header_access Host deny all\nrequest_header_replace Host 127.0.0.1:{2}\n", port, work, serverPort));
+			Assert.Equal(CONNECTION_TYPE.PROXY, DownloadThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"),
+				port, "127.0.0.1:" + port, "update.rendavan.test", serverPort));
+		}
+
+		[Fact]
+		public void HttpDownloadGoesThroughTheSocksProxy()
+		{
+			// microsocks (Debian package microsocks)
+			int port = FreePort();
+			Assert.Equal(CONNECTION_TYPE.SOCK, DownloadThroughProxy("microsocks", "-i 127.0.0.1 -p " + port, port,
+				"socks=127.0.0.1:" + port, "127.0.0.1", FreePort()));
 		}
 
 		[Fact]
