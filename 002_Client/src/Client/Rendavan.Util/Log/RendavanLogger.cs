@@ -42,6 +42,7 @@ namespace Rendavan.Util.Log
 
 		#region Fields
 
+		private const int CALLER_LEVEL = 2;
 		private TelrevexLogger logger = null;
 		private string appliedName = null;
 		private string appliedLevel = null;
@@ -98,10 +99,12 @@ namespace Rendavan.Util.Log
 
 		private void Write(Level level, string msg, Exception ex)
 		{
+			TelrevexLogger target = (TelrevexLogger)Logger;
+			// the record names the caller of Info, Severe, ...: two frames above the logger
 			if (ex == null)
-				Logger.Log(level, msg == null ? "" : msg);
+				target.Log(level, msg == null ? "" : msg, CALLER_LEVEL);
 			else
-				Logger.Log(level, msg == null ? "" : msg, ex);
+				target.Log(level, msg == null ? "" : msg, ex, CALLER_LEVEL);
 		}
 
 		public void Info(string msg) { Write(Level.Info, msg, null); }
