@@ -52,7 +52,8 @@ internet.Close();
 print("registry written");
 ' | grep -q "registry written" || { echo "the registry could not be written" >&2; exit 1; }
 
-# the command launcher, the egather inventory agent and the scheduler's setter (stand-ins, managed programs run by Mono)
+# the command launcher, the egather inventory agent, the scheduler's setter and the device tools of the
+# _Ioctl and _OpticalDriveDetection rules (stand-ins, managed programs run by Mono)
 STUBS=$(cd "$(dirname "$0")" && pwd)
 dotnet build "$STUBS/RendavanCommandLauncher/RendavanCommandLauncher.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
 	|| { echo "RendavanCommandLauncher could not be built" >&2; exit 1; }
@@ -60,4 +61,8 @@ dotnet build "$STUBS/ia/ia.csproj" -nologo -v q -o "$INSTALLDIR/egather" >/dev/n
 	|| { echo "egather (ia.exe) could not be built" >&2; exit 1; }
 dotnet build "$STUBS/susetsched/susetsched.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
 	|| { echo "susetsched could not be built" >&2; exit 1; }
+dotnet build "$STUBS/tpisysidsu/tpisysidsu.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
+	|| { echo "tpisysidsu could not be built" >&2; exit 1; }
+dotnet build "$STUBS/EnumCD/EnumCD.csproj" -nologo -v q -o "$INSTALLDIR" >/dev/null \
+	|| { echo "EnumCD could not be built" >&2; exit 1; }
 echo "Installed in $INSTALLDIR/"

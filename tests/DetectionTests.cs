@@ -141,6 +141,22 @@ namespace Rendavan.Tests
 			Assert.Same(coreq, gur.CoreqUpdates[0]);
 		}
 
+		// This machine (a container, like CI's) has no WWAN modem, accelerometer, UltraBay, SATA link
+		// or optical drive: the device tools find none (a tool that could not run would count as found)
+		[Fact]
+		public void IoctlRuleAsksTheDeviceToolForEachDevice()
+		{
+			Assert.False(Gur("<Dependencies><_Ioctl><Device type=\"GWWAN\" index=\"0\"/><Device type=\"APS\">1</Device>" +
+				"<Device type=\"UB\"/><Device type=\"SATAPM\" index=\"1\"/></_Ioctl></Dependencies>").EvaluateDependencies(false));
+		}
+
+		[Fact]
+		public void OpticalDriveRuleAsksTheDriveEnumerator()
+		{
+			Assert.False(Gur("<Dependencies><_OpticalDriveDetection><Type>CD-ROM</Type><Type>DVD-RAM</Type>" +
+				"<DeviceName>HL-DT-ST</DeviceName></_OpticalDriveDetection></Dependencies>").EvaluateDependencies(false));
+		}
+
 		[Theory]
 		[InlineData(7, true)]
 		[InlineData(5, false)]

@@ -240,6 +240,59 @@ namespace Rendavan.Tests
 			Assert.Equal("4", Value(COMMON_SCHEDULER_KEY, "Mode"));
 		}
 
+		[Fact]
+		public void SelfUpdateStartsTheNewClientOrRemovesItsFolder()
+		{
+			// a private installation, in a registry of its own, whose newclient\uts.exe leaves a mark when it runs
+			string install = Path.Combine(dir, "install") + "/";
+			string registry = Path.Combine(dir, "registry");
+			string values = Path.Combine(registry, "LocalMachine/software/evritra/system update");
+			Directory.CreateDirectory(install + "newclient");
+			Directory.CreateDirectory(values);
+			File.WriteAllText(Path.Combine(values, "values.xml"),
+				"<values><value name=\"InstallationDir\" type=\"string\">" + install + "</value></values>");
+			System.CodeDom.Compiler.CompilerParameters exe = new System.CodeDom.Compiler.CompilerParameters();
+			exe.GenerateExecutable = true;
+			exe.OutputAssembly = install + "newclient/uts.exe";
+			Assert.False(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(exe, "class Uts { static void Main() { " +
+				"System.IO.File.WriteAllText(@\"" + dir + "/uts-ran\", \"\"); } }").Errors.HasErrors);
+
+			// the program moves uts.exe to newclient\temp\, starts it and ends
+			System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo("mono", "\"" + new Uri(typeof(Startup).Assembly.CodeBase).LocalPath + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardError = info.RedirectStandardOutput = true;
+			info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+			info.EnvironmentVariables["HOME"] = dir;
+			info.EnvironmentVariables["TMPDIR"] = dir;
+			using (System.Diagnostics.Process program = System.Diagnostics.Process.Start(info))
+			{
+				if (!program.WaitForExit(60000))
+					program.Kill();
+				Assert.True(program.ExitCode == 0, program.StandardError.ReadToEnd() + program.StandardOutput.ReadToEnd());
+			}
+			Assert.False(File.Exists(install + "newclient/uts.exe"));
+			Assert.True(File.Exists(install + "newclient/temp/uts.exe"));
+			for (int i = 0; i < 100 && !File.Exists(dir + "/uts-ran"); i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.True(File.Exists(dir + "/uts-ran"));
+
+			// without a new uts.exe, newclient\ is removed
+			FieldInfo folder = typeof(Startup).GetField("UTS_FILE_DIRECTORY", ANY), file = typeof(Startup).GetField("UTS_FILE", ANY);
+			object folderBefore = folder.GetValue(null), fileBefore = file.GetValue(null);
+			folder.SetValue(null, install + "newclient");
+			file.SetValue(null, install + @"newclient\uts.exe");
+			try
+			{
+				typeof(Startup).GetMethod("LaunchUTS", ANY).Invoke(null, null);
+			}
+			finally
+			{
+				folder.SetValue(null, folderBefore);
+				file.SetValue(null, fileBefore);
+			}
+			Assert.False(Directory.Exists(install + "newclient"));
+		}
+
 		[Theory]
 		[InlineData("/TELREVEX", "", "AU_SU_CLOSE_MESSAGE")]
 		[InlineData("/TELREVEX", "BeginSearch", "AU_SU_CLOSE_MESSAGE")]
