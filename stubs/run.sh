@@ -35,6 +35,7 @@ RENDAVAN_SERVER="http://127.0.0.1:$PORT" RENDAVAN_REPOSITORY="$REPO/stubs/localr
 string server = System.Environment.GetEnvironmentVariable("RENDAVAN_SERVER");
 var preferences = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\System Update\Preferences");
 preferences.CreateSubKey(@"UCSettings\General").SetValue("SelectionServer", server);
+preferences.CreateSubKey(@"UCSettings\General").SetValue("LiveFeed", server + "/livefeed/livefeed.xml");
 preferences.CreateSubKey(@"UCSettings\HTTPSPackageSettings").SetValue("ServerName", server);
 preferences.CreateSubKey(@"UCSettings\HTTPSHelloSettings").SetValue("ServerName", server + "/");
 preferences.CreateSubKey(@"UserSettings\General").SetValue("RepositoryLocations",

@@ -1,14 +1,18 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Rendavan.Beans;
+using Rendavan.Environment;
 using Rendavan.Gui;
+using Rendavan.Gui.CustomComponents;
 using Rendavan.Gui.FlowScreens;
 using Rendavan.Gui.Util;
 using Rendavan.Nls;
+using Rendavan.Sdk;
 using Xunit;
 using ResourceManager = Rendavan.Gui.Util.ResourceManager;
 
@@ -43,17 +47,23 @@ namespace Rendavan.Tests
 		}
 
 		/// <summary>
-		/// Closes every dialog but the main window, as a user closing them without a choice.
+		/// Answers every dialog but the main window as a user would: its accepting button, or
+		/// closing it without a choice (also when the accepting button is not available).
 		/// </summary>
-		private Timer CloseDialogs()
+		internal static Timer AnswerDialogs(Form frame, bool accept)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 300;
 			timer.Tick += delegate
 			{
 				foreach (Form f in new ArrayList(Application.OpenForms))
-					if (f != frame && f.Visible)
-						f.Close();
+					if (f != frame && f.Visible && f.Enabled)
+					{
+						if (accept && f.AcceptButton != null && ((Control)f.AcceptButton).Enabled)
+							f.AcceptButton.PerformClick();
+						else
+							f.Close();
+					}
 			};
 			timer.Start();
 			return timer;
@@ -95,11 +105,29 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void MainWindowTakesInputAgainAfterTheUserInformationDialog()
+		{
+			frame.Show();
+			model.SystemProperties = new SystemProperties();
+			Timer timer = AnswerDialogs(frame, true);
+			try
+			{
+				Assert.True(controller.DisplayUserInformation());
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			// the dialog disabled the main window while it was shown
+			Assert.True(frame.Enabled);
+		}
+
+		[Fact]
 		public void TextDialogClosedWithoutChoiceIsDecline()
 		{
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "licence");
-			Timer timer = CloseDialogs();
+			Timer timer = AnswerDialogs(frame, false);
 			try
 			{
 				Assert.Equal(TextDialog.Choice.DECLINE, TextDialog.ShowTextDialog(file, "licence", true, null));
@@ -116,7 +144,7 @@ namespace Rendavan.Tests
 		{
 			IntPtr handle = frame.Handle;
 			Assert.True(model.SessionDisplayLicenseOnPickList);
-			Timer timer = CloseDialogs();
+			Timer timer = AnswerDialogs(frame, false);
 			try
 			{
 				Assert.False(controller.DisplayLicenseNotice(true));
@@ -127,6 +155,105 @@ namespace Rendavan.Tests
 			}
 			// asked again next time: the notice was not accepted
 			Assert.True(model.SessionDisplayLicenseOnPickList);
+		}
+	}
+
+	/// <summary>
+	/// The main GUI job through GUIController and MainFrame as the program joins them, against
+	/// the update server and local repository stand-ins (with the engine tests' settings).
+	/// </summary>
+	[Collection("Settings")]
+	public class GuiJobTests : IClassFixture<UpdateServerFixture>
+	{
+		private readonly UpdateServerFixture server;
+
+		public GuiJobTests(UpdateServerFixture server)
+		{
+			this.server = server;
+		}
+
+		private static void WaitFor(MainFrame frame, Type screen)
+		{
+			for (int i = 0; i < 1200 && !screen.IsInstanceOfType(frame.CurrentControl); i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(50);
+			}
+			Assert.IsType(screen, frame.CurrentControl);
+		}
+
+		private static void ClickNext(Control screen)
+		{
+			((Button)screen.GetType().GetField("next", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen)).PerformClick();
+		}
+
+		private static IEnumerable<UpdatePanel> Panels(Control c)
+		{
+			foreach (Control child in c.Controls)
+			{
+				if (child is UpdatePanel)
+					yield return (UpdatePanel)child;
+				foreach (UpdatePanel p in Panels(child))
+					yield return p;
+			}
+		}
+
+		[Fact]
+		public void SearchPickReviewInstallResultsThenUpToDate()
+		{
+			// the machine the stand-ins' packages are for, as the egather agent reads it (stubs/run.sh)
+			string dmi = EnvironmentManager.InstallDirectory + "egather/dmi/";
+			bool written = !Directory.Exists(dmi);
+			if (written)
+			{
+				Directory.CreateDirectory(dmi);
+				File.WriteAllText(dmi + "product_name", "2373MS1\n");
+				File.WriteAllText(dmi + "sys_vendor", "EVRITRA\n");
+			}
+			using (EngineTests settings = new EngineTests(server))
+			{
+				EnvironmentManager.Instance.LiveFeed = server.Url + "/livefeed.xml";
+				ResourceManager.Skin = ResourceManager.DualSkins.THINK;
+				ResourceManager.Nls = NlsResources.Instance;
+				GUIModel model = new GUIModel(ScreenNames.WELCOME);
+				GUIController controller = new GUIController(SuSdk.Instance, model);
+				MainFrame frame = new MainFrame();
+				frame.SetController(controller);
+				ResourceManager.MainFrame = frame;
+				typeof(GUIController).GetField("mainframe", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, frame);
+				frame.Show();
+				controller.BackToMain();
+				Timer timer = GuiTests.AnswerDialogs(frame, true);
+				try
+				{
+					// Get new updates: user information and licence notice accepted
+					controller.NavigationEvents[1](frame, EventArgs.Empty);
+					WaitFor(frame, typeof(PickList));
+					Assert.True(frame.Enabled);
+					foreach (UpdatePanel panel in Panels(frame.CurrentControl))
+						panel.Checked = true;
+					// the free space of the installation's drive is enough
+					ClickNext(frame.CurrentControl);
+					WaitFor(frame, typeof(ReviewUpdates));
+					Assert.Equal(3, ((ReviewUpdates)frame.CurrentControl).UpdatesToInstall.Length);
+					// the packages' licences accepted
+					ClickNext(frame.CurrentControl);
+					WaitFor(frame, typeof(Results));
+					Assert.Equal(3, model.InstallationSummary.InstalledUpdates);
+					foreach (string id in new string[] { "srv01", "srv03", "loc01" })
+						Assert.True(File.Exists("/tmp/rendavan-pkgs/" + id + ".installed"));
+
+					controller.NavigationEvents[1](frame, EventArgs.Empty);
+					WaitFor(frame, typeof(UpToDate));
+				}
+				finally
+				{
+					timer.Dispose();
+					frame.Dispose();
+					if (written)
+						Directory.Delete(dmi, true);
+				}
+			}
 		}
 	}
 }

@@ -229,6 +229,9 @@ namespace Rendavan.Gui
 		{
 			get
 			{
+				// no WMI on Mono: the free space of the drive that holds the installation
+				if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+					return new System.IO.DriveInfo(EnvironmentManager.InstallDirectory).TotalFreeSpace;
 				ManagementObject mo = new ManagementObject("win32_logicaldisk.deviceid=\"" + model.LogicalDisk + "\"");
 				mo.Get();
 				return long.Parse(mo["FreeSpace"].ToString());

@@ -379,7 +379,7 @@ namespace Rendavan.Gui.FlowScreens
 			if (promptMTM)
 				mtmPrompted = mtmTextBox.MTMText.Trim().ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			
-			Hide();
+			Close();
 			this.choice = dontaskagain.Checked ? Choice.NEVERSHOW : Choice.SEND;
 		}
 
