@@ -9,21 +9,14 @@ namespace Rendavan.Gur
 {
 	public partial class GUR2
 	{
-		#region Methods (4) 
+		#region Methods (5) 
 
 		/// <summary>
 		/// Evaluates the DetectInstall rule of the package: true when the update is already installed.
 		/// </summary>
 		public bool EvaluateDetectInstall()
 		{
-			if (package.DetectInstall == null)
-				return false;
-
-			RuleEvaluator evaluator = new RuleEvaluator(egatherParser, false);
-			bool result = evaluator.EvaluateRule(package.DetectInstall);
-			logger.Logger.Log(Level.INFO, "DetectInstall of " + package.Name + ": " + result);
-			TraceRule("DetectInstall");
-			return result;
+			return EvaluateOptionalRule(package.DetectInstall, "DetectInstall");
 		}
 
 		/// <summary>
@@ -40,8 +33,7 @@ namespace Rendavan.Gur
 				result = evaluator.EvaluateRule(package.Dependencies);
 
 			coreqUpdates = evaluator.GetCoreqUpdates();
-			logger.Logger.Log(Level.INFO, "Dependencies of " + package.Name + ": " + result);
-			TraceRule("Dependencies");
+			TraceRule("Dependencies", result);
 			return result;
 		}
 
@@ -50,21 +42,29 @@ namespace Rendavan.Gur
 		/// </summary>
 		public bool EvaluateSeverityOverride()
 		{
-			if (package.SeverityOverride == null)
+			return EvaluateOptionalRule(package.SeverityOverride, "SeverityOverride");
+		}
+
+		/// <summary>
+		/// Evaluates a rule the package may leave out (DetectInstall, SeverityOverride): false when it has none.
+		/// </summary>
+		private bool EvaluateOptionalRule(IElement rule, string ruleName)
+		{
+			if (rule == null)
 				return false;
 
 			RuleEvaluator evaluator = new RuleEvaluator(egatherParser, false);
-			bool result = evaluator.EvaluateRule(package.SeverityOverride);
-			logger.Logger.Log(Level.INFO, "SeverityOverride of " + package.Name + ": " + result);
-			TraceRule("SeverityOverride");
+			bool result = evaluator.EvaluateRule(rule);
+			TraceRule(ruleName, result);
 			return result;
 		}
 
 		/// <summary>
-		/// Writes the evaluation tree of a rule to the applicability rules trace (debug mode only).
+		/// Logs the result of a rule and writes its evaluation tree to the applicability rules trace (debug mode only).
 		/// </summary>
-		private void TraceRule(string ruleName)
+		private void TraceRule(string ruleName, bool result)
 		{
+			logger.Logger.Log(Level.INFO, ruleName + " of " + package.Name + ": " + result);
 			if (gD == null || gD.root == null)
 				return;
 
