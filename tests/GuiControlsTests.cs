@@ -145,7 +145,7 @@ namespace Rendavan.Tests
 			return pl;
 		}
 
-		private static List<T> Find<T>(Control c) where T : Control
+		internal static List<T> Find<T>(Control c) where T : Control
 		{
 			List<T> found = new List<T>();
 			foreach (Control child in c.Controls)

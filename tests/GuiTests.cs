@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -187,17 +186,6 @@ namespace Rendavan.Tests
 			((Button)screen.GetType().GetField("next", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen)).PerformClick();
 		}
 
-		private static IEnumerable<UpdatePanel> Panels(Control c)
-		{
-			foreach (Control child in c.Controls)
-			{
-				if (child is UpdatePanel)
-					yield return (UpdatePanel)child;
-				foreach (UpdatePanel p in Panels(child))
-					yield return p;
-			}
-		}
-
 		[Fact]
 		public void SearchPickReviewInstallResultsThenUpToDate()
 		{
@@ -230,7 +218,7 @@ namespace Rendavan.Tests
 					controller.NavigationEvents[1](frame, EventArgs.Empty);
 					WaitFor(frame, typeof(PickList));
 					Assert.True(frame.Enabled);
-					foreach (UpdatePanel panel in Panels(frame.CurrentControl))
+					foreach (UpdatePanel panel in GuiControlsTests.Find<UpdatePanel>(frame.CurrentControl))
 						panel.Checked = true;
 					// the free space of the installation's drive is enough
 					ClickNext(frame.CurrentControl);

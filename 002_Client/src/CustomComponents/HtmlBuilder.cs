@@ -3,11 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 
-using Rendavan.Environment;
 using Rendavan.Gui.Util;
 using Rendavan.Util.Log;
-using Telrevex.Util;
-using Telrevex.UNC_Authenticator;
 
 namespace Rendavan.Gui.CustomComponents {
 	////////////////////////////////////////////////////////////
@@ -103,15 +100,8 @@ namespace Rendavan.Gui.CustomComponents {
 
 		private void OpenUrl(object sender, EventArgs args) {
 			string url = ((Control) sender).Tag as string;
-			if (url == null || url.Length == 0)
-				return;
 			try {
-				if (ProcessRunningUtil.IsProcessRunning(EnvironmentManager.UncServerProcess)) {
-					UNCRemoting.Connector connector = UNCAuthenticator.UNCConnector;
-					connector.DoEvent(UNCRemoting.UNCAction.RUN_URL, url);
-				}
-				else
-					URLUtility.RunURL(url);
+				Rendavan.Billboard.Billboard.OpenPage(url);
 			}
 			catch (Exception e) {
 				logger.Warning("Extras page could not be opened: " + url, e);

@@ -406,20 +406,8 @@ namespace Rendavan.Gui
 			}
 			else
 			{
-				SetStatus(ResourceManager.GetString("SELECTED_UPDATES_TEXT", updates.Length.ToString(), Tools.GetByteSize(SelectedSize)));
-				install.Enabled = true;
+				UpdateChecked(this, null);
 				install.Focus();
-			}
-		}
-
-		private long SelectedSize
-		{
-			get
-			{
-				long size = 0;
-				foreach (Update u in SelectedUpdates)
-					size += u.DownloadSize;
-				return size;
 			}
 		}
 
@@ -438,7 +426,10 @@ namespace Rendavan.Gui
 		private void UpdateChecked(object sender, ItemCheckedEventArgs args)
 		{
 			Update[] selected = SelectedUpdates;
-			SetStatus(ResourceManager.GetString("SELECTED_UPDATES_TEXT", selected.Length.ToString(), Tools.GetByteSize(SelectedSize)));
+			long size = 0;
+			foreach (Update u in selected)
+				size += u.DownloadSize;
+			SetStatus(ResourceManager.GetString("SELECTED_UPDATES_TEXT", selected.Length.ToString(), Tools.GetByteSize(size)));
 			install.Enabled = selected.Length > 0;
 		}
 		#endregion

@@ -96,24 +96,20 @@ namespace Rendavan.Gui.FlowScreens
 		/// </summary>
 		private void UseUpdates(Update[] updates, EventHandler[] updateevents)
 		{
-			UpdateDetails[] details = new UpdateDetails[updates == null ? 0 : updates.Length];
-			for (int i = 0; i < details.Length; i++)
-			{
-				details[i] = new UpdateDetails(updates[i]);
-				details[i].Type = UpdateDetails.ReviewType.HIDDEN;
-			}
 			hiddenpanel.SuspendLayout();
-			hiddenrows = new ReviewUpdate[details.Length];
-			for (int i = details.Length - 1; i >= 0; i--)
+			hiddenrows = new ReviewUpdate[updates == null ? 0 : updates.Length];
+			for (int i = hiddenrows.Length - 1; i >= 0; i--)
 			{
+				UpdateDetails details = new UpdateDetails(updates[i]);
+				details.Type = UpdateDetails.ReviewType.HIDDEN;
 				// docked to the top: the last one added is shown first
-				hiddenrows[i] = new ReviewUpdate(details[i]);
+				hiddenrows[i] = new ReviewUpdate(details);
 				hiddenrows[i].Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 				hiddenrows[i].Dock = DockStyle.Top;
 				hiddenrows[i].SetUpdateActions(updateevents);
 				hiddenpanel.Controls.Add(hiddenrows[i]);
 			}
-			if (details.Length == 0)
+			if (hiddenrows.Length == 0)
 				hiddenpanel.Controls.Add(empty);
 			hiddenpanel.Controls.Add(title);
 			hiddenpanel.ResumeLayout();

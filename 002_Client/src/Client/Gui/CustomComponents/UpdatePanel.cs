@@ -40,7 +40,6 @@ public class UpdatePanel : Panel
 	private SULinkLabel url;
 
 	private UpdateDetails updatedetails;
-	private bool expanded = false;
 	private bool arranging = false;
 	private int minheight;
 
@@ -125,10 +124,9 @@ public class UpdatePanel : Panel
 
 	public bool Expanded
 	{
-		get { return expanded; }
+		get { return updatedetails.Expanded; }
 		set
 		{
-			expanded = value;
 			updatedetails.Expanded = value;
 			properties.Visible = value;
 			expand.Image = value ? ResourceManager.Minus : ResourceManager.Plus;
@@ -360,8 +358,7 @@ public class UpdatePanel : Panel
 		hide.Visible = ValidUpdate;
 		check.Enabled = ValidUpdate;
 		size.Visible = u.DiskSpaceNeeded > 0;
-		expanded = updatedetails.Expanded;
-		properties.Visible = expanded;
+		properties.Visible = updatedetails.Expanded;
 	}
 
 	private String GetStatus(UpdateStatus status)
@@ -460,7 +457,7 @@ public class UpdatePanel : Panel
 			Y += linkheight + 5;
 
 			properties.Height = Y;
-			Height = minheight + (expanded ? properties.Height : 0) + 2;
+			Height = minheight + (Expanded ? properties.Height : 0) + 2;
 		}
 		finally
 		{

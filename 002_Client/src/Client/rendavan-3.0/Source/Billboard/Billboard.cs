@@ -52,6 +52,15 @@ namespace Rendavan.Billboard
 
 		public virtual void _OnClick()
 		{
+			OpenPage(url);
+		}
+
+		/// <summary>
+		/// Opens a page: through the UNC server when it runs, otherwise here.
+		/// A null or empty page opens nothing.
+		/// </summary>
+		public static void OpenPage(string url)
+		{
 			if (url == null || url.Length == 0)
 				return;
 			if (ProcessRunningUtil.IsProcessRunning(EnvironmentManager.UncServerProcess))

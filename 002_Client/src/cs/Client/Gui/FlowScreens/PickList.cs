@@ -1096,7 +1096,7 @@ namespace Rendavan.Gui.FlowScreens
 					imgFile = Path.Combine(tab4.UpdateDetails[i].Update.LocalPath, imgFile);
 				}
 				else
-					imgFile = Path.Combine(imgFolderName, "defaultextrasimage" + ".gif");
+					imgFile = defaultImageFileName;
 
 				if(!smTb.ContainsKey(lang))
 					sumTxt = (string)smTb[tab4.UpdateDetails[i].Update.Package.Summary.Default.ToString().ToUpper()];
