@@ -18,7 +18,7 @@ namespace Telrevex.Util
 		/// </summary>
 		public static string GetCrc(string filePath)
 		{
-			return Hash(new SHA1CryptoServiceProvider(), filePath);
+			return Telrevex.XmlPackageProcessor.Util.FileManager.GetSHA1(filePath);
 		}
 
 		/// <summary>

@@ -415,11 +415,9 @@ namespace Rendavan.Gur
         /// </summary>
         private static byte[] QueryRegValueByRegistry(string keyName, string subKeyName, string valueName)
         {
-            if (OpenSubKeyByRegistry(keyName, subKeyName, false) == null)
-                return new byte[0];
             object value = GetValueByRegistry(keyName, subKeyName, valueName);
             if (value == null)
-                return null;
+                return OpenSubKeyByRegistry(keyName, subKeyName, false) == null ? new byte[0] : null;
             if (value is byte[])
                 return (byte[])value;
             if (value is int)

@@ -96,19 +96,7 @@ namespace Rendavan.Environment
 			{
 				if (installDirectory == null)
 				{
-					string dir = null;
-					try
-					{
-						RegistryKey key = Registry.LocalMachine.OpenSubKey(PRODUCT_KEY);
-						if (key != null)
-						{
-							dir = key.GetValue(INSTALL_DIRECTORY) as string;
-							key.Close();
-						}
-					}
-					catch (Exception)
-					{
-					}
+					string dir = Telrevex.Util.RegistryUtilities.ReadSZ(Telrevex.Util.RegistryUtilities.REGUTIL_KEYS.HKLM, PRODUCT_KEY, INSTALL_DIRECTORY);
 					if (dir == null || dir.Trim().Length == 0)
 						dir = AppDomain.CurrentDomain.BaseDirectory;
 					if (!dir.EndsWith("\\") && !dir.EndsWith("/"))
