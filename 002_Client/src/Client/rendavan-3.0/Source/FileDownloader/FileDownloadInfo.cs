@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Telrevex.FileDownloader;
-using Telrevex.Util;
+using Rendavan.Util;
 
 namespace Rendavan.FileDownloader
 {
@@ -107,8 +107,7 @@ namespace Rendavan.FileDownloader
 					if (File.Exists(InfoFilePath))
 						File.Delete(InfoFilePath);
 
-					if (bean.CRC != null && bean.CRC != "" &&
-						!StringUtilities.Compare(bean.CRC, CrcGenerator.GetCrc(bean.LocalPath), true))
+					if (!StringUtil.CheckFileCRC(bean.LocalPath, bean.CRC))
 					{
 						File.Delete(bean.LocalPath);
 						dlStatus = FileDownloadStatus.Failed;

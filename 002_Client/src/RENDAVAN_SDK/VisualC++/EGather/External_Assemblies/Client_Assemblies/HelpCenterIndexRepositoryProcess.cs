@@ -233,7 +233,7 @@ namespace Rendavan.Engine.Process
 			foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
 			{
 				bool isRemovable = drive.DriveType == System.IO.DriveType.Removable || drive.DriveType == System.IO.DriveType.CDRom;
-				if (!(isAnyDrv || isRemovable) || !(isRemovable || drive.DriveType == System.IO.DriveType.Fixed))
+				if (!(isRemovable || isAnyDrv && drive.DriveType == System.IO.DriveType.Fixed))
 					continue;
 				try
 				{
