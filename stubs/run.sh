@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
 # Starts the program with the stand-ins of stubs/: builds it into an installation folder, installs it
-# there (stubs/install.sh: registry, folders, command launcher, egather agent, scheduler setter), builds
-# the UNC server beside it, serves the update server stand-in on a free loopback port for as long as the
-# program runs, points the settings at that server and at the local repository stand-in, then runs
-# rendavan.exe with the arguments given (under Xvfb when there is no display).
+# there (stubs/install.sh: registry, folders, command launcher, egather agent, scheduler setter, device
+# tools), builds the UNC server beside it, serves the update server stand-in on a free loopback port for
+# as long as the program runs, points the settings at that server and at the local repository stand-in
+# (through the program's EnvironmentManager), then runs rendavan.exe with the arguments given (under Xvfb
+# when there is no display).
 #
 # usage: stubs/run.sh [rendavan arguments...]
 #   RENDAVAN_INSTALL  the installation folder (default: out/ at the top of the repository)
@@ -31,17 +32,15 @@ python3 -m http.server "$PORT" --bind 127.0.0.1 --directory "$REPO/stubs/updates
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
 
-RENDAVAN_SERVER="http://127.0.0.1:$PORT" RENDAVAN_REPOSITORY="$REPO/stubs/localrepo" csharp -e '
+# the settings, written by the program's own EnvironmentManager
+RENDAVAN_SERVER="http://127.0.0.1:$PORT" RENDAVAN_REPOSITORY="$REPO/stubs/localrepo" csharp -r:"$INSTALLDIR/rendavan.exe" -e '
 string server = System.Environment.GetEnvironmentVariable("RENDAVAN_SERVER");
-var preferences = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\System Update\Preferences");
-preferences.CreateSubKey(@"UCSettings\General").SetValue("SelectionServer", server);
-preferences.CreateSubKey(@"UCSettings\General").SetValue("LiveFeed", server + "/livefeed/livefeed.xml");
-preferences.CreateSubKey(@"UCSettings\HTTPSPackageSettings").SetValue("ServerName", server);
-preferences.CreateSubKey(@"UCSettings\HTTPSHelloSettings").SetValue("ServerName", server + "/");
-preferences.CreateSubKey(@"UserSettings\General").SetValue("RepositoryLocations",
-	new string[] { "SUPPORTCENTER", System.Environment.GetEnvironmentVariable("RENDAVAN_REPOSITORY") },
-	Microsoft.Win32.RegistryValueKind.MultiString);
-preferences.Close();
+Rendavan.Environment.EnvironmentManager em = Rendavan.Environment.EnvironmentManager.Instance;
+em.SelectionServer = server;
+em.LiveFeed = server + "/livefeed/livefeed.xml";
+em.HTTPSPackageServerName = server;
+em.HTTPSHelloServerName = server + "/";
+em.AryStrLocalRepositories = new string[] { "SUPPORTCENTER", System.Environment.GetEnvironmentVariable("RENDAVAN_REPOSITORY") };
 print("settings written");
 ' | grep -q "settings written" || { echo "the settings could not be written" >&2; exit 1; }
 

@@ -14,7 +14,6 @@
 // or the "shares" folder beside this program. Other paths are used as they are.
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -182,10 +181,7 @@ namespace UNCServer
 					status.Path = (string)e.CurrentEventObject;
 					try
 					{
-						if (System.Environment.OSVersion.Platform == PlatformID.Unix)
-							Process.Start("xdg-open", status.Path);
-						else
-							Process.Start(status.Path);
+						Telrevex.Util.URLUtility.RunURL(status.Path);
 						status.IsSuccess = true;
 					}
 					catch (Exception ex)
