@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Rendavan.Beans;
 using Rendavan.Environment;
 using Rendavan.Gui;
@@ -162,13 +163,29 @@ namespace Rendavan.Tests
 	/// the update server and local repository stand-ins (with the engine tests' settings).
 	/// </summary>
 	[Collection("Settings")]
-	public class GuiJobTests : IClassFixture<UpdateServerFixture>
+	public class GuiJobTests : IClassFixture<UpdateServerFixture>, IDisposable
 	{
 		private readonly UpdateServerFixture server;
+		// the machine the stand-ins' packages are for, as the egather agent reads it (stubs/run.sh)
+		private readonly string dmi = EnvironmentManager.InstallDirectory + "egather/dmi/";
+		private readonly bool written;
 
 		public GuiJobTests(UpdateServerFixture server)
 		{
 			this.server = server;
+			written = !Directory.Exists(dmi);
+			if (written)
+			{
+				Directory.CreateDirectory(dmi);
+				File.WriteAllText(dmi + "product_name", "2373MS1\n");
+				File.WriteAllText(dmi + "sys_vendor", "EVRITRA\n");
+			}
+		}
+
+		public void Dispose()
+		{
+			if (written)
+				Directory.Delete(dmi, true);
 		}
 
 		private static void WaitFor(MainFrame frame, Type screen)
@@ -187,17 +204,48 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void PackageStartDeclinedAtTheLicenceNoticeOpensNoPickList()
+		{
+			const string PRODUCT = @"SOFTWARE\Evritra\System Update";
+			using (EngineTests settings = new EngineTests(server))
+			{
+				object lastLaunched = Registry.LocalMachine.OpenSubKey(PRODUCT).GetValue("LastLaunchedArgs", "");
+				EnvironmentManager.Instance.DisplayLicenseNotice = "YES";
+				ArrayList answered = new ArrayList();
+				Timer timer = new Timer();
+				timer.Interval = 300;
+				timer.Tick += delegate
+				{
+					foreach (Form f in new ArrayList(Application.OpenForms))
+						if (f.Visible)
+						{
+							answered.Add(f);
+							f.Close();
+						}
+				};
+				timer.Start();
+				try
+				{
+					typeof(Startup).GetMethod("LaunchApplication", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(new Startup(), new object[] { new string[] { "/PACKAGE", "srv01" } });
+				}
+				finally
+				{
+					timer.Dispose();
+					using (RegistryKey product = Registry.LocalMachine.OpenSubKey(PRODUCT, true))
+						product.SetValue("LastLaunchedArgs", lastLaunched);
+				}
+				// the licence notice, closed without a choice: no pick list, nothing downloaded, asked again next time
+				Assert.Single(answered);
+				Assert.IsNotType<MainFrame>(answered[0]);
+				Assert.False(File.Exists(EnvironmentManager.InstallDirectory + "session/tvsutemp/srv01/payload.bin"));
+				Assert.Equal("YES", EnvironmentManager.Instance.DisplayLicenseNotice);
+			}
+		}
+
+		[Fact]
 		public void SearchPickReviewInstallResultsThenUpToDate()
 		{
-			// the machine the stand-ins' packages are for, as the egather agent reads it (stubs/run.sh)
-			string dmi = EnvironmentManager.InstallDirectory + "egather/dmi/";
-			bool written = !Directory.Exists(dmi);
-			if (written)
-			{
-				Directory.CreateDirectory(dmi);
-				File.WriteAllText(dmi + "product_name", "2373MS1\n");
-				File.WriteAllText(dmi + "sys_vendor", "EVRITRA\n");
-			}
 			using (EngineTests settings = new EngineTests(server))
 			{
 				EnvironmentManager.Instance.LiveFeed = server.Url + "/livefeed.xml";
@@ -238,8 +286,6 @@ namespace Rendavan.Tests
 				{
 					timer.Dispose();
 					frame.Dispose();
-					if (written)
-						Directory.Delete(dmi, true);
 				}
 			}
 		}

@@ -664,7 +664,7 @@ namespace Rendavan.CommandLine
 		/// Shows the license notice and if the option decline is selected, exit the application
 		/// </summary>
 		/// <param name="picklist">A boolean indicating if the notice is for the pick list</param>
-		private bool ShowLicense (bool picklist)
+		internal bool ShowLicense (bool picklist)
 		{
 			switch( Rendavan.Gui.FlowScreens.LicenseNotice.ShowLicenseNotice(picklist, Parent) )
 			{

@@ -3,6 +3,8 @@ using System.Collections;
 
 using Rendavan.Util.Log;
 using Rendavan.Beans;
+using Rendavan.CommandLine;
+using Rendavan.Environment;
 using Rendavan.Sdk;
 using Rendavan.Gui;
 using Rendavan.Gui.FlowScreens;
@@ -105,6 +107,14 @@ namespace Rendavan.Liveupdate
                                                "",
                                                Messages.MessageType.INFORMATION,
                                                false);
+                    return;
+                }
+
+                //The same license notice the command line shows before its pick list
+                rendavanLogger.Info("Display pick list license notice? " + EnvironmentManager.Instance.DisplayLicenseNotice);
+                if (Telrevex.Util.StringUtilities.Compare(EnvironmentManager.Instance.DisplayLicenseNotice, "yes", true) && !new CommandLineParameters().ShowLicense(true))
+                {
+                    sdk.ShutDownApplication();
                     return;
                 }
 
