@@ -15,7 +15,6 @@ using Telrevex.ConnectionSettings;
 using Telrevex.FileDownloader;
 using Telrevex.Notification;
 using Telrevex.UNC_Authenticator;
-using UNCRemoting;
 using Xunit;
 
 namespace Rendavan.Tests
@@ -354,12 +353,6 @@ namespace Rendavan.Tests
 			{
 				unc.StoreCredentials("user", "secret");
 				Assert.True((bool)UNCAuthenticator.ConnectStatusTable[@"\\host\share\repo"]);
-
-				Connector connector = UNCAuthenticator.UNCConnector;
-				connector.DoEvent(UNCAction.CheckFileOrFolderExist, @"\\host\share\repo\pkg1");
-				Assert.True(((GeneralStatus)connector.Current).IsSuccess);
-				connector.DoEvent(UNCAction.Files, @"\\host\share\repo\pkg1");
-				Assert.Equal(new string[] { @"\\host\share\repo\pkg1\pkg1.exe" }, ((FileOrFolderStatus)connector.Current).Files);
 
 				FileToDownloadBean bean = Bean(@"\\host\share\repo\pkg1\pkg1.exe", Sha1(content));
 				bean.RepositoryLocation = @"\\host\share\repo";

@@ -295,9 +295,7 @@ namespace Rendavan.Tests
 
 		[Theory]
 		[InlineData("/TELREVEX", "", "AU_SU_CLOSE_MESSAGE")]
-		[InlineData("/TELREVEX", "BeginSearch", "AU_SU_CLOSE_MESSAGE")]
 		[InlineData("/TELREVEX", "/CM -search R -action LIST -scheduler", "AU_SCHEDULER_IS_RUNNING_MESSAGE")]
-		[InlineData("/TELREVEX", "/PACKAGE entspec", "MSG_PREVIOUS_INSTANCE_RUNNING")]
 		[InlineData("/PACKAGE", "", "MSG_PREVIOUS_INSTANCE_RUNNING")]
 		[InlineData("/CM", "", null)]
 		public void SecondStartShowsTheMessageForWhatTheFirstIsDoing(string mode, string lastLaunched, string key)

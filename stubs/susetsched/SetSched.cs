@@ -4,18 +4,21 @@
 //              actiontype=exe path=0 user=local argument=1..4    creates or replaces the task
 //   susetsched deleteschedulerbyservice                            removes the task
 //   susetsched randomschedulerbyservice                            creates the task at a random day and time
-// The task is kept as NAME.task (name=value lines) in the working directory, where a later run finds it.
+// The task is kept as NAME.task (name=value lines) in the working directory, where a later run finds it. The
+// random day and time are also stored as the user's RunOn and RunAt, where the program reads its schedule.
 // Exit codes: 0 done, 1 bad arguments, 2 the task file could not be written or removed.
 using System;
 using System.Collections;
 using System.IO;
 using System.Text;
+using Microsoft.Win32;
 
 namespace Rendavan.SetSched
 {
 	public class SetSched
 	{
 		private const string DEFAULT_TASK = "RENDAVANUpdateTask";
+		private const string USER_SCHEDULER = @"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler\";
 
 		public static int Main(string[] args)
 		{
@@ -54,6 +57,11 @@ namespace Rendavan.SetSched
 						values["time"] = DateTime.Today.ToString("yyyy-MM-dd") + "T" + r.Next(1, 24).ToString("00") + ":" + r.Next(1, 60).ToString("00") + ":" + r.Next(1, 60).ToString("00");
 						values["argument"] = "1";
 						Write(file, values);
+						using (RegistryKey user = Registry.LocalMachine.CreateSubKey(USER_SCHEDULER + Environment.UserName))
+						{
+							user.SetValue("RunOn", values["day"]);
+							user.SetValue("RunAt", ((string)values["time"]).Substring(11));
+						}
 						break;
 					case "deleteschedulerbyservice":
 						if (File.Exists(file))

@@ -283,6 +283,9 @@ namespace Rendavan {
                 p.Start();
                 while (!p.HasExited)
                     p.WaitForExit();
+                //read the day and time the setter stored (Mono reads a key again only once it was closed)
+                schedulerKey.Close();
+                schedulerKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Evritra\\System Update\\Preferences\\UserSettings\\Scheduler" + RegistryUtil.GetLogonUserName(),true);
             }
 
 
