@@ -8,6 +8,8 @@
 #
 # usage: stubs/run.sh [rendavan arguments...]
 #   RENDAVAN_INSTALL  the installation folder (default: out/ at the top of the repository)
+#   RENDAVAN_REPOSITORY  the local repository (default: stubs/localrepo), e.g. a share '\\host\share\repo'
+#                     served by the UNC server from <installation>/shares/host/share/repo
 set -euo pipefail
 
 REPO=$(cd "$(dirname "$0")/.." && pwd)
@@ -33,7 +35,7 @@ SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
 
 # the settings, written by the program's own EnvironmentManager
-RENDAVAN_SERVER="http://127.0.0.1:$PORT" RENDAVAN_REPOSITORY="$REPO/stubs/localrepo" csharp -r:"$INSTALLDIR/rendavan.exe" -e '
+RENDAVAN_SERVER="http://127.0.0.1:$PORT" RENDAVAN_REPOSITORY="${RENDAVAN_REPOSITORY:-$REPO/stubs/localrepo}" csharp -r:"$INSTALLDIR/rendavan.exe" -e '
 string server = System.Environment.GetEnvironmentVariable("RENDAVAN_SERVER");
 Rendavan.Environment.EnvironmentManager em = Rendavan.Environment.EnvironmentManager.Instance;
 em.SelectionServer = server;
@@ -44,6 +46,8 @@ em.AryStrLocalRepositories = new string[] { "SUPPORTCENTER", System.Environment.
 print("settings written");
 ' | grep -q "settings written" || { echo "the settings could not be written" >&2; exit 1; }
 
+# in the installation folder, where the program finds its files by relative names as when Windows starts it
+cd "$INSTALLDIR"
 if [ -n "${DISPLAY:-}" ]; then
 	MONO_IOMAP=all mono "$INSTALLDIR/rendavan.exe" "$@"
 else

@@ -349,9 +349,12 @@ namespace Rendavan.Tests
 			File.WriteAllBytes(source, content);
 			System.Environment.SetEnvironmentVariable("UNCSERVER_SHARE_ROOT", root);
 			UNCAuthenticator unc = new UNCAuthenticator("TVSUAPPLICATION", @"\\host\share\repo");
+			// a server left by another test serves another root
+			unc.Shutdown();
 			try
 			{
 				unc.StoreCredentials("user", "secret");
+				unc.Connect(@"\\host\share\repo");
 				Assert.True((bool)UNCAuthenticator.ConnectStatusTable[@"\\host\share\repo"]);
 
 				FileToDownloadBean bean = Bean(@"\\host\share\repo\pkg1\pkg1.exe", Sha1(content));

@@ -185,6 +185,41 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void SearchReadsARepositoryOnANetworkShareThroughUNCServer()
+		{
+			// \\host\share\repo served by the UNC server stand-in from a copy of the local repository
+			string root = Path.Combine(work, "shares"), local = Path.Combine(server.Root, "stubs", "localrepo");
+			foreach (string file in Directory.GetFiles(local, "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(root, "host", "share", "repo") + file.Substring(local.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			Telrevex.UNC_Authenticator.UNCAuthenticator unc = new Telrevex.UNC_Authenticator.UNCAuthenticator("TVSUAPPLICATION", "//build");
+			unc.Shutdown();
+			System.Environment.SetEnvironmentVariable("UNCSERVER_SHARE_ROOT", root);
+			EnvironmentManager.Instance.AryStrLocalRepositories = new string[] { @"\\host\share\repo" };
+			try
+			{
+				Assert.Equal("loc01 1.00 PICK_LIST,srv01 0.90 PICK_LIST", Ids(SuSdk.Instance.GetApplicableUpdates(null, null)));
+				// the UNC server ended from outside (as the program ends it at exit): the next search starts it again
+				Process uncServer = (Process)typeof(Telrevex.UNC_Authenticator.UNCAuthenticator).GetField("uncServer",
+					System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+				uncServer.Kill();
+				uncServer.WaitForExit();
+				Assert.Equal("loc01 1.00 PICK_LIST,srv01 0.90 PICK_LIST", Ids(SuSdk.Instance.GetApplicableUpdates(null, null)));
+				Exception e = Assert.Throws<Telrevex.UNC_Authenticator.ConnectionFailureException>(
+					delegate () { new Rendavan.UNC_Authenticator.RendavanUNCAuthenticator().Connect(@"\\host\missing"); });
+				Assert.Equal("Unable to access local repository", e.Message);
+			}
+			finally
+			{
+				unc.Shutdown();
+				System.Environment.SetEnvironmentVariable("UNCSERVER_SHARE_ROOT", null);
+			}
+		}
+
+		[Fact]
 		public void InstallRunsTheInstallersAndAnotherRunSeesTheOutcome()
 		{
 			Update[] found = SuSdk.Instance.GetApplicableUpdates(null, null);

@@ -85,12 +85,11 @@ namespace Telrevex.UNC_Authenticator
 
 		/// <summary>
 		/// Starts UNCServer.exe (from the current directory) with the credentials
-		/// of the share and connects the share of this authenticator through it.
+		/// of the share; the shares are connected through it by Connect.
 		/// </summary>
 		public void StoreCredentials(string user, string password)
 		{
 			StartServer(user, password);
-			Connect(shareName);
 		}
 
 		/// <summary>
@@ -104,8 +103,7 @@ namespace Telrevex.UNC_Authenticator
 			bool success = false;
 			try
 			{
-				if (uncConnector == null)
-					StartServer(string.Empty, string.Empty);
+				StartServer(string.Empty, string.Empty);
 				uncConnector.DoEvent(UNCAction.Connect, share);
 				success = ((GeneralStatus)uncConnector.Current).IsSuccess;
 			}

@@ -13,9 +13,9 @@ using Telrevex.Util.Log;
 namespace Rendavan.UNC_Authenticator
 {
 	/// <summary>
-	/// Connects a network share (\\server\share\folder) as a network drive of this
-	/// session; when the share refuses the current credentials the user is asked
-	/// for other ones with the login dialog, up to the configured number of attempts.
+	/// Connects a network share (\\server\share\folder) through UNCServer.exe, else as a
+	/// network drive of this session; when the share refuses the current credentials the
+	/// user is asked for other ones with the login dialog, up to the configured number of attempts.
 	/// </summary>
 	public class RendavanUNCAuthenticator : IUncAuthenticator
 	{
@@ -58,6 +58,17 @@ namespace Rendavan.UNC_Authenticator
 				throw new NullReferenceShareNameException("The share name can not be empty");
 			if (Directory.Exists(shareName))
 				return;
+			try
+			{
+				new UNCAuthenticator("TVSUAPPLICATION", shareName).Connect(shareName);
+				UNCAuthenticator.ConnectFromConnector = true;
+				UNCAuthenticator.ConnectFromMapDrv = false;
+				return;
+			}
+			catch (ConnectionFailureException e)
+			{
+				logger.Info("Unable to connect " + shareName + " through UNCServer.exe", e);
+			}
 
 			string share = ShareRoot(shareName);
 			int maxAttempts = 3;
@@ -96,7 +107,11 @@ namespace Rendavan.UNC_Authenticator
 					break;
 				}
 				if (Directory.Exists(shareName))
+				{
+					UNCAuthenticator.ConnectFromConnector = false;
+					UNCAuthenticator.ConnectFromMapDrv = true;
 					return;
+				}
 			}
 			logger.Severe(FAILURE_MESSAGE + ": " + shareName);
 			throw new ConnectionFailureException(FAILURE_MESSAGE);

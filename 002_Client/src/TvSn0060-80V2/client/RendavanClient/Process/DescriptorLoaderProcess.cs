@@ -169,12 +169,12 @@ namespace Rendavan.Engine.Process
                                 string ServerPath = fileBean.ServerPath;
                                 if (UNCAuthenticator.ConnectFromConnector && !UNCAuthenticator.ConnectFromMapDrv)
                                 {
-                                    string[] directories = ServerPath.Split(Path.DirectorySeparatorChar);
+                                    string[] directories = ServerPath.Split('\\');
                                     StringBuilder sb = new StringBuilder();
                                     for (int index = 0; index < directories.Length - 1; index++)
                                     {
                                         sb.Append(directories[index]);
-                                        sb.Append(Path.DirectorySeparatorChar.ToString());
+                                        sb.Append("\\");
                                     }
                                     string drive = sb.ToString();
                                     UNCRemoting.Connector connector = UNCAuthenticator.UNCConnector;
