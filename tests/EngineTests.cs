@@ -253,15 +253,33 @@ namespace Rendavan.Tests
 			Assert.StartsWith("Licence of LOC01 1.00", File.ReadAllText(SuSdk.Instance.GetLicense(Find(found, "loc01"))));
 		}
 
-		[Fact]
-		public void DeclinedUpdateStaysDeclinedAcrossRunsUntilRestored()
+		// What /CM -search A -action INSTALL installs: SuSdk's search through the command line's filters
+		private static Update[] CommandLineInstall()
 		{
-			SuSdk.Instance.DeclineUpdate(Find(SuSdk.Instance.GetApplicableUpdates(null, null), "srv03"));
+			const System.Reflection.BindingFlags ANY = System.Reflection.BindingFlags.NonPublic |
+				System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
+			Rendavan.CommandLine.CommandLineParameters cmd = new Rendavan.CommandLine.CommandLineParameters();
+			Assert.True((bool)cmd.GetType().GetMethod("ValidateArguments", ANY).Invoke(cmd, new object[] { "-search A -action INSTALL -noicon".Split(' ') }));
+			System.Reflection.FieldInfo updates = cmd.GetType().GetField("updates", ANY);
+			updates.SetValue(null, SuSdk.Instance.GetApplicableUpdates(null, null));
+			cmd.GetType().GetMethod("FilterUpdates", ANY).Invoke(cmd, null);
+			return SuSdk.Instance.InstallUpdates((Update[])updates.GetValue(null), null, null);
+		}
+
+		[Fact]
+		public void HiddenUpdateIsNotInstalledByLaterRunsUntilRestored()
+		{
+			SuSdk.Instance.DeclineUpdate(Find(SuSdk.Instance.GetApplicableUpdates(null, null), "loc01"));
+			// the install of the others cleans up the session's package folders
+			Restart();
+			Assert.Equal("srv01 1.00 INSTALL_SUCCESSFUL,srv03 2.00 INSTALL_SUCCESSFUL", Ids(CommandLineInstall()));
 			Update[] declined = Restart().GetUpdatesByStatus(UpdateStatus.DECLINED);
-			Assert.Equal("srv03 2.00 DECLINED", Ids(declined));
-			Assert.Equal(UpdateStatus.DECLINED, Find(SuSdk.Instance.GetApplicableUpdates(null, null), "srv03").Status);
+			Assert.Equal("loc01 1.00 DECLINED", Ids(declined));
+			Assert.Empty(CommandLineInstall());
 			SuSdk.Instance.RestoreDeclinedUpdates(declined);
-			Assert.Empty(Restart().GetUpdatesByStatus(UpdateStatus.DECLINED));
+			Restart();
+			Assert.Equal("loc01 1.00 INSTALL_SUCCESSFUL", Ids(CommandLineInstall()));
+			Assert.True(File.Exists(MARKERS + "loc01.installed"));
 		}
 
 		[Fact]

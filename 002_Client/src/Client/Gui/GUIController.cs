@@ -1163,25 +1163,6 @@ namespace Rendavan.Gui
 			logger.Info("Hiding update: " + ((UpdatePanel)((SULinkLabel)sender).Parent.Parent).Update.Title);
 			Update u = ((UpdatePanel)((SULinkLabel)sender).Parent.Parent).Update;
 			this.Sdk.DeclineUpdate(u);
-			
-			// We delete the suplaceholder
-			if(u.LocalPath.IndexOf("tvsutemp") != -1)
-			{
-				string path = EnvironmentManager.InstallDirectory + "\\session\\tvsutemp\\" + u.Id;
-				
-				if(System.IO.Directory.Exists(path))
-				{
-					try
-					{
-						System.IO.FileStream filestream = new System.IO.FileStream(path + "\\suplaceholder.exe",
-														System.IO.FileMode.OpenOrCreate);
-						filestream.Close();
-						System.IO.File.SetAttributes(path + "\\suplaceholder.exe", 
-							System.IO.FileAttributes.Hidden);
-					}
-					catch{}
-				}
-			}
 		
 			model.HiddenUpdatesCount++;		
 		}

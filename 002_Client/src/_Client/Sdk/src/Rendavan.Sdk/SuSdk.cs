@@ -607,6 +607,15 @@ namespace Rendavan.Sdk
             try
             {
                 db.ChangeStatus(update, UpdateStatus.DECLINED);
+
+                // The suplaceholder (an .exe) keeps the descriptor's folder when the session is cleaned up,
+                // so that the declined update is loaded again by the next run
+                string path = EnvironmentManager.InstallDirectory + "\\session\\tvsutemp\\" + update.Id;
+                if (update.LocalPath.IndexOf("tvsutemp") != -1 && Directory.Exists(path))
+                {
+                    new FileStream(path + "\\suplaceholder.exe", FileMode.OpenOrCreate).Close();
+                    File.SetAttributes(path + "\\suplaceholder.exe", FileAttributes.Hidden);
+                }
             }
             catch (Exception e)
             {
