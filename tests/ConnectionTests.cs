@@ -181,10 +181,9 @@ namespace Rendavan.Tests
 
 		/// <summary>
 		/// Starts a proxy program on 127.0.0.1:port, names it in this user's Internet Settings with the
-		/// settings' proxy login and the server's name among the accepted domains, downloads pkg1.exe
-		/// from the loopback server (serverPort) by the name host and returns how the connection settings reached it.
+		/// settings' proxy login and domain among the accepted domains, and runs the downloads.
 		/// </summary>
-		private CONNECTION_TYPE DownloadThroughProxy(string program, string arguments, int port, string proxyServer, string host, int serverPort)
+		private void ThroughProxy(string program, string arguments, int port, string proxyServer, string domain, Action downloads)
 		{
 			const string PREFERENCES = @"Software\Evritra\System Update\Preferences\";
 			string[][] values = {
@@ -199,27 +198,20 @@ namespace Rendavan.Tests
 			object enable = internet.GetValue("ProxyEnable"), server = internet.GetValue("ProxyServer");
 
 			Process proxy = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false });
-			HttpListener listener = Serve(serverPort, false, new StringBuilder());
 			try
 			{
 				for (int i = 0; i < 100 && !Listening(port); i++)
 					Thread.Sleep(100);
-				EnvironmentManager.Instance.HTTPSPackageDomains = new string[] { host };
+				EnvironmentManager.Instance.HTTPSPackageDomains = new string[] { domain };
 				EnvironmentManager.Instance.User = "rendavan";
 				EnvironmentManager.Instance.Password = "secret";
 				internet.SetValue("ProxyEnable", 1, RegistryValueKind.DWord);
 				internet.SetValue("ProxyServer", proxyServer);
 				ResetConnectionSettings();
-
-				string url = "http://" + host + ":" + serverPort + "/pkg1.exe";
-				FileToDownloadBean bean = Bean(url, Sha1(content));
-				Assert.True(new GeneralDownloader().Download(bean));
-				Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
-				return new Rendavan.ConnectionSettings.ConnectionSettings().GetConnectionForURL(url).ConnectionType;
+				downloads();
 			}
 			finally
 			{
-				listener.Close();
 				proxy.Kill();
 				proxy.WaitForExit();
 				for (int i = 0; i < values.Length; i++)
@@ -233,6 +225,17 @@ namespace Rendavan.Tests
 				internet.Close();
 				ResetConnectionSettings();
 			}
+		}
+
+		/// <summary>
+		/// Downloads pkg1.exe from url with its CRC and returns how the connection settings reached it
+		/// </summary>
+		private CONNECTION_TYPE DownloadPkg1(string url)
+		{
+			FileToDownloadBean bean = Bean(url, Sha1(content));
+			Assert.True(new GeneralDownloader().Download(bean));
+			Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
+			return new Rendavan.ConnectionSettings.ConnectionSettings().GetConnectionForURL(url).ConnectionType;
 		}
 
 		private static bool Listening(int port)
@@ -267,17 +270,53 @@ namespace Rendavan.Tests
 				"shutdown_lifetime 0\nhosts_file {1}/hosts\nauth_param basic program /usr/lib/squid/basic_ncsa_auth {1}/passwd\n" +
 				"acl login proxy_auth REQUIRED\nhttp_access allow login\nhttp_access deny all\n" +
 				"request_header_access Host deny all\nrequest_header_replace Host 127.0.0.1:{2}\n", port, work, serverPort));
-			Assert.Equal(CONNECTION_TYPE.PROXY, DownloadThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"),
-				port, "127.0.0.1:" + port, "update.rendavan.test", serverPort));
+			HttpListener listener = Serve(serverPort, false, new StringBuilder());
+			try
+			{
+				ThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"), port, "127.0.0.1:" + port, "update.rendavan.test",
+					delegate { Assert.Equal(CONNECTION_TYPE.PROXY, DownloadPkg1("http://update.rendavan.test:" + serverPort + "/pkg1.exe")); });
+			}
+			finally
+			{
+				listener.Close();
+			}
 		}
 
 		[Fact]
-		public void HttpDownloadGoesThroughTheSocksProxy()
+		public void HttpsDownloadThroughTheSocksProxyNeedsAnAcceptedCertificate()
 		{
-			// microsocks (Debian package microsocks)
-			int port = FreePort();
-			Assert.Equal(CONNECTION_TYPE.SOCK, DownloadThroughProxy("microsocks", "-i 127.0.0.1 -p " + port, port,
-				"socks=127.0.0.1:" + port, "127.0.0.1", FreePort()));
+			// microsocks (Debian package microsocks); the https update server's stand-in (stubs/httpsserver)
+			// serves pkg1.exe with a certificate for update.rendavan.test, a plain http server serves it too:
+			// without a certificate no name is accepted, not even the url's own
+			DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+			while (!Directory.Exists(Path.Combine(root.FullName, "stubs", "httpsserver")))
+				root = root.Parent;
+			File.WriteAllBytes(Path.Combine(work, "pkg1.exe"), content);
+			int port = FreePort(), httpsPort = FreePort(), httpPort = FreePort();
+			ProcessStartInfo server = new ProcessStartInfo("python3", Path.Combine(root.FullName, "stubs", "httpsserver", "serve.py") +
+				" " + httpsPort + " " + work) { UseShellExecute = false };
+			// its key and certificate go with the test's folder
+			server.EnvironmentVariables["TMPDIR"] = work;
+			Process https = Process.Start(server);
+			HttpListener http = Serve(httpPort, false, new StringBuilder());
+			try
+			{
+				for (int i = 0; i < 100 && !Listening(httpsPort); i++)
+					Thread.Sleep(100);
+				string url = "https://127.0.0.1:" + httpsPort + "/pkg1.exe";
+				ThroughProxy("microsocks", "-i 127.0.0.1 -p " + port, port, "socks=127.0.0.1:" + port, "update.rendavan.test",
+					delegate { Assert.Equal(CONNECTION_TYPE.SOCK, DownloadPkg1(url)); });
+				foreach (string[] refused in new string[][] { new string[] { url, "other.rendavan.test" },
+					new string[] { "http://127.0.0.1:" + httpPort + "/pkg1.exe", "127.0.0.1" } })
+					ThroughProxy("microsocks", "-i 127.0.0.1 -p " + port, port, "socks=127.0.0.1:" + port, refused[1],
+						delegate { Assert.Throws<CertificateValidationException>(delegate () { new GeneralDownloader().Download(Bean(refused[0], Sha1(content))); }); });
+			}
+			finally
+			{
+				http.Close();
+				https.Kill();
+				https.WaitForExit();
+			}
 		}
 
 		[Fact]

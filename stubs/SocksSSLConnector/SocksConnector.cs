@@ -2,7 +2,8 @@
 // product downloads files with through a SOCKS proxy. It speaks SOCKS5 (no authentication) to
 // the proxy named by ProxyName("socks=host:port"), sends one HTTP/1.1 request to the server
 // through it (TLS for https urls), reads the status and headers, and writes the body to LocalPath,
-// from the AddRange offset on. Only the members the product calls are here.
+// from the AddRange offset on. SubjectInfo is the subject of the server's certificate, empty without
+// TLS. Only the members the product calls are here.
 using System;
 using System.IO;
 using System.Net.Security;
@@ -109,7 +110,7 @@ namespace SocksSSLConnector
 					stream = ssl;
 				}
 				else
-					SubjectInfo = "CN=" + serverName;
+					SubjectInfo = string.Empty;
 			}
 			catch (Exception e)
 			{
