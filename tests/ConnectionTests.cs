@@ -288,12 +288,9 @@ namespace Rendavan.Tests
 			// microsocks (Debian package microsocks); the https update server's stand-in (stubs/httpsserver)
 			// serves pkg1.exe with a certificate for update.rendavan.test, a plain http server serves it too:
 			// without a certificate no name is accepted, not even the url's own
-			DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(root.FullName, "stubs", "httpsserver")))
-				root = root.Parent;
 			File.WriteAllBytes(Path.Combine(work, "pkg1.exe"), content);
 			int port = FreePort(), httpsPort = FreePort(), httpPort = FreePort();
-			ProcessStartInfo server = new ProcessStartInfo("python3", Path.Combine(root.FullName, "stubs", "httpsserver", "serve.py") +
+			ProcessStartInfo server = new ProcessStartInfo("python3", Path.Combine(GuiControlsTests.RepositoryRoot(), "stubs", "httpsserver", "serve.py") +
 				" " + httpsPort + " " + work) { UseShellExecute = false };
 			// its key and certificate go with the test's folder
 			server.EnvironmentVariables["TMPDIR"] = work;

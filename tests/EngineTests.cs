@@ -29,10 +29,7 @@ namespace Rendavan.Tests
 
 		public UpdateServerFixture()
 		{
-			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "updateserver")))
-				dir = dir.Parent;
-			Root = dir.FullName;
+			Root = GuiControlsTests.RepositoryRoot();
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;

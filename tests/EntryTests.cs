@@ -184,10 +184,7 @@ namespace Rendavan.Tests
 				"<ProcessList><P>companion.exe</P></ProcessList></package>");
 			LiveUpdate lu = new LiveUpdate();
 			Call(lu, "ParseDocument", xml);
-			DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!File.Exists(Path.Combine(root.FullName, "Rendavan.csproj")))
-				root = root.Parent;
-			string pkgs = Path.Combine(root.FullName, "stubs", "updateserver", "pkgs");
+			string pkgs = Path.Combine(GuiControlsTests.RepositoryRoot(), "stubs", "updateserver", "pkgs");
 			Update target = new Update(Path.Combine(pkgs, "srv01", "srv01.xml"));
 			target.Status = UpdateStatus.DEFERRED;
 

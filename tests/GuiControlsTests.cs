@@ -51,7 +51,7 @@ namespace Rendavan.Tests
 			}
 		}
 
-		private static string RepositoryRoot()
+		internal static string RepositoryRoot()
 		{
 			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 			while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Rendavan.csproj")))

@@ -49,8 +49,9 @@ namespace Rendavan.Tests
 		/// <summary>
 		/// Answers every dialog but the main window as a user would: its accepting button, or
 		/// closing it without a choice (also when the accepting button is not available).
+		/// The dialogs answered are added to answered when it is given.
 		/// </summary>
-		internal static Timer AnswerDialogs(Form frame, bool accept)
+		internal static Timer AnswerDialogs(Form frame, bool accept, IList answered = null)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 300;
@@ -59,6 +60,8 @@ namespace Rendavan.Tests
 				foreach (Form f in new ArrayList(Application.OpenForms))
 					if (f != frame && f.Visible && f.Enabled)
 					{
+						if (answered != null)
+							answered.Add(f);
 						if (accept && f.AcceptButton != null && ((Control)f.AcceptButton).Enabled)
 							f.AcceptButton.PerformClick();
 						else
@@ -212,18 +215,7 @@ namespace Rendavan.Tests
 				object lastLaunched = Registry.LocalMachine.OpenSubKey(PRODUCT).GetValue("LastLaunchedArgs", "");
 				EnvironmentManager.Instance.DisplayLicenseNotice = "YES";
 				ArrayList answered = new ArrayList();
-				Timer timer = new Timer();
-				timer.Interval = 300;
-				timer.Tick += delegate
-				{
-					foreach (Form f in new ArrayList(Application.OpenForms))
-						if (f.Visible)
-						{
-							answered.Add(f);
-							f.Close();
-						}
-				};
-				timer.Start();
+				Timer timer = GuiTests.AnswerDialogs(null, false, answered);
 				try
 				{
 					typeof(Startup).GetMethod("LaunchApplication", BindingFlags.NonPublic | BindingFlags.Instance)
