@@ -207,6 +207,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			set
 			{ 
+				if (OnUIThread(delegate { Percentaje = value; })) return;
                 if(value > 0)
                 {
                     details.Text = ResourceManager.GetString("PERCENT_COMPLETE_TEXT", (value).ToString());
@@ -223,6 +224,7 @@ namespace Rendavan.Gui.FlowScreens
         {
             set
             {
+				if (OnUIThread(delegate { InstallingUpdate = value; })) return;
                 details.Text = ResourceManager.GetString("INSTALLING_PACKAGE_TEXT",
                                                          value);
             }
@@ -239,6 +241,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			set
 			{
+				if (OnUIThread(delegate { OverallProgress = value; })) return;
                 overall.Text = ResourceManager.GetString("OVERALL_PROGRESS_TEXT",
                                                          value.ToString());
                 progressballs2.ProgressValue = value;
@@ -321,6 +324,7 @@ namespace Rendavan.Gui.FlowScreens
 
 		public void SetBoldStep(int which, bool bold)
 		{
+			if (OnUIThread(delegate { SetBoldStep(which, bold); })) return;
 			switch(which)
 			{
 				case 1:
@@ -340,6 +344,7 @@ namespace Rendavan.Gui.FlowScreens
 				
 		public void SetStepImage(int which, Step.StepImage image)
 		{
+			if (OnUIThread(delegate { SetStepImage(which, image); })) return;
 			switch(which)
 			{
 				case 1:
@@ -359,6 +364,7 @@ namespace Rendavan.Gui.FlowScreens
 
 		public void SetInstallNumber(int current, int total, int progress)
 		{
+			if (OnUIThread(delegate { SetInstallNumber(current, total, progress); })) return;
 			step3.Text = ResourceManager.GetString("INSTALLING_STEP_TEXT", 
                                                    current.ToString(),total.ToString());
 			progressballs1.ProgressValue = progress;
@@ -367,6 +373,7 @@ namespace Rendavan.Gui.FlowScreens
 		public void SetPercentaje(int val, string downloaded, string total,
                                   string remaining)
 		{
+			if (OnUIThread(delegate { SetPercentaje(val, downloaded, total, remaining); })) return;
 			details.Text = ResourceManager.GetString("BYTES_DOWNLOADED_TEXT",
                                                       downloaded, total,
                                                       remaining);
@@ -379,6 +386,18 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			if (pause.Visible != visible)
 				pause.Visible = visible;
+		}
+
+		/// <summary>
+		/// The progress thread changes this screen from its own thread: hands the
+		/// change to the UI thread, and tells whether it did.
+		/// </summary>
+		private bool OnUIThread(MethodInvoker change)
+		{
+			if (!InvokeRequired)
+				return false;
+			BeginInvoke(change);
+			return true;
 		}
 
 		public void InvokeMethod(MethodInvoker invoker)
