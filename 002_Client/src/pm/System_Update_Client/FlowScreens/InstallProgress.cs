@@ -207,7 +207,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			set
 			{ 
-				if (OnUIThread(delegate { Percentaje = value; })) return;
+                if (OnUIThread(delegate { Percentaje = value; })) return;
                 if(value > 0)
                 {
                     details.Text = ResourceManager.GetString("PERCENT_COMPLETE_TEXT", (value).ToString());
@@ -224,7 +224,7 @@ namespace Rendavan.Gui.FlowScreens
         {
             set
             {
-				if (OnUIThread(delegate { InstallingUpdate = value; })) return;
+                if (OnUIThread(delegate { InstallingUpdate = value; })) return;
                 details.Text = ResourceManager.GetString("INSTALLING_PACKAGE_TEXT",
                                                          value);
             }
@@ -241,7 +241,7 @@ namespace Rendavan.Gui.FlowScreens
 		{
 			set
 			{
-				if (OnUIThread(delegate { OverallProgress = value; })) return;
+                if (OnUIThread(delegate { OverallProgress = value; })) return;
                 overall.Text = ResourceManager.GetString("OVERALL_PROGRESS_TEXT",
                                                          value.ToString());
                 progressballs2.ProgressValue = value;
