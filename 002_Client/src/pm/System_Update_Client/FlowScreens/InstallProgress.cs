@@ -390,11 +390,12 @@ namespace Rendavan.Gui.FlowScreens
 
 		/// <summary>
 		/// The progress thread changes this screen from its own thread: hands the
-		/// change to the UI thread, and tells whether it did.
+		/// change to the UI thread, and tells whether it did. Once the screen has
+		/// no window handle, the change is made directly, as it was before.
 		/// </summary>
 		private bool OnUIThread(MethodInvoker change)
 		{
-			if (!InvokeRequired)
+			if (!IsHandleCreated || !InvokeRequired)
 				return false;
 			BeginInvoke(change);
 			return true;
