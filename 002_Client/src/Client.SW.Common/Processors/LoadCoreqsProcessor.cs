@@ -35,9 +35,7 @@ namespace Rendavan.Coreq
 		{
 			ArrayList list = new ArrayList();
 			foreach (Update up in ups)
-				if (up.Detector != null && (up.Detector.CoreqUpdates != null))
-					GetUncoreqUpdates(up.Detector.CoreqUpdates);
-				else
+				if (up.Detector == null || (up.Detector.CoreqUpdates == null))
 					list.Add(up);
 
 			return (Update[]) list.ToArray(typeof(Update));
@@ -67,6 +65,11 @@ namespace Rendavan.Coreq
 
 		private Update[] OrderUpdatesByCoreq(Update[] ups, Update[] updates)
 		{
+			return OrderUpdatesByCoreq(ups, updates, new ArrayList());
+		}
+
+		private Update[] OrderUpdatesByCoreq(Update[] ups, Update[] updates, ArrayList parents)
+		{
 			ArrayList list = new ArrayList();
 			//add updates not coreq
 			foreach (Update up in ups)
@@ -75,8 +78,12 @@ namespace Rendavan.Coreq
 					if (up2.Equals(up) && list.IndexOf(up) < 0)
 						list.Add(up);
 
-				if (up.Detector != null && up.Detector.ChildUpdates != null)
-					FilterUpdates(list, OrderUpdatesByCoreq(up.Detector.ChildUpdates, updates));
+				if (up.Detector != null && up.Detector.ChildUpdates != null && parents.IndexOf(up) < 0)
+				{
+					parents.Add(up);
+					FilterUpdates(list, OrderUpdatesByCoreq(up.Detector.ChildUpdates, updates, parents));
+					parents.Remove(up);
+				}
 			}
 
 			return (Update[]) list.ToArray(typeof(Update));
