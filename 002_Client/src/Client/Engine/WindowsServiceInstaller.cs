@@ -108,9 +108,9 @@ namespace Rendavan.Engine
                 if (controller.Status == ServiceControllerStatus.StopPending) {
                     controller.WaitForStatus(ServiceControllerStatus.Stopped);
                 }
-                else if (controller.Status != ServiceControllerStatus.Stopped) {
+                if (controller.Status == ServiceControllerStatus.Stopped) {
                     controller.Start();
-                    controller.WaitForStatus(ServiceControllerStatus.Stopped);
+                    controller.WaitForStatus(ServiceControllerStatus.Running);
                 }
                 }
 
