@@ -151,6 +151,7 @@ public class RichMessage : Form
 	//When user closes the message by clicking OK
 	private void UserAccepted(object sender, EventArgs args)
 	{
+		this.choice=MessageChoice.ACCEPT;
 		this.Close();
 	}
 	
@@ -237,7 +238,8 @@ public class RichMessage : Form
 	/// </summary>
 	public void HideMessage()
 	{
-		this.cancel.PerformClick();
+		if (this.Visible)
+			this.Close();
 	}
 
 	/// <summary>
