@@ -315,7 +315,14 @@ namespace Rendavan.Gui
 			catch (Exception e)
 			{
 				logger.Severe("The search of active updates failed", e);
-				BeginInvoke(new ExceptionHandler(SearchFailed), new object[] { e });
+				try
+				{
+					BeginInvoke(new ExceptionHandler(SearchFailed), new object[] { e });
+				}
+				catch (InvalidOperationException ex)
+				{
+					logger.Info("The window was closed before the search ended", ex);
+				}
 			}
 		}
 
@@ -552,7 +559,14 @@ namespace Rendavan.Gui
 			{
 				logger.Severe("The installation of active updates failed", e);
 			}
-			BeginInvoke(new UpdatesHandler(ShowResults), new object[] { result });
+			try
+			{
+				BeginInvoke(new UpdatesHandler(ShowResults), new object[] { result });
+			}
+			catch (InvalidOperationException ex)
+			{
+				logger.Info("The window was closed before the installation ended", ex);
+			}
 		}
 
 		private void OnDownload(long bytes)
