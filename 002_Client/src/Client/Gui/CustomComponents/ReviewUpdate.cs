@@ -506,6 +506,12 @@ public class ReviewUpdate : Panel
 
 	Update[] FindAllCoreqUpdates(Update up)
 	{
+		return FindAllCoreqUpdates(up, new ArrayList());
+	}
+
+	private Update[] FindAllCoreqUpdates(Update up, ArrayList visited)
+	{
+		visited.Add(up);
 		ArrayList updateList = new ArrayList();
 		if(up.Detector!=null && up.Detector.CoreqUpdates!=null)
 		{
@@ -515,13 +521,13 @@ public class ReviewUpdate : Panel
 				{
 					if (!updateList.Contains(corequpdate))
 						updateList.Add(corequpdate);
-					if (corequpdate.Detector != null && corequpdate.Detector.CoreqUpdates != null)
+					if (corequpdate.Detector != null && corequpdate.Detector.CoreqUpdates != null && !visited.Contains(corequpdate))
 					{
-						Update[] ichild = FindAllCoreqUpdates(corequpdate);
+						Update[] ichild = FindAllCoreqUpdates(corequpdate, visited);
 						if (ichild != null)
 						{
 							foreach (Update childup in ichild)
-								if (!updateList.Contains(childup))
+								if (!updateList.Contains(childup) && childup != up)
 									updateList.Add(childup);
 						}
 					}
