@@ -396,7 +396,7 @@ namespace Rendavan.Gui.Util
 				if (Current > Total)
 					Current = Total - 1;
 
-				if (currentTask.Event.DownloadEvent != null)
+				if (currentTask != null && currentTask.Event.DownloadEvent != null)
 				{
 					progressscreen.SetPercentaje(initial + (int)(Math.Ceiling(Current * factor)),
 												Tools.GetByteSize(currentTask.Event.DownloadEvent.BytesDownloaded),
