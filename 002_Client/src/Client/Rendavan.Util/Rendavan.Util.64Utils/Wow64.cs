@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using Rendavan.Util.Log;
 using Telrevex.Util;
 using Telrevex.Util.Log;
@@ -23,6 +24,8 @@ namespace Rendavan.Gur
         public static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern uint GetSystemWow64Directory([MarshalAs(UnmanagedType.LPTStr)]string path, uint size);
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto, EntryPoint = "GetSystemWow64Directory")]
+        private static extern uint GetSystemWow64DirectoryBuffer(StringBuilder path, uint size);
 
         private const string SYSTEM32 = "system32";
         private const string SYSWOW64 = "syswow64";
@@ -112,8 +115,9 @@ namespace Rendavan.Gur
         public static void Main()
         {
             string str = Console.ReadLine();
-            uint tmp = Wow64.GetSystemWow64Directory(str, 500);
-            Console.WriteLine(str);
+            StringBuilder buffer = new StringBuilder(500);
+            uint tmp = Wow64.GetSystemWow64DirectoryBuffer(buffer, (uint)buffer.Capacity);
+            Console.WriteLine(buffer.ToString());
             Console.ReadLine();
         }
     }
