@@ -27,6 +27,7 @@ namespace Rendavan.Gur
         private const int KEY_QUERY_VALUE   = 0x00000001;
         private const int KEY_WOW64_64KEY   = 0x00000100;
         private const int KEY_ALL_WOW64     = KEY_QUERY_VALUE|KEY_WOW64_64KEY;//0x00000101
+        private const uint ERROR_MORE_DATA  = 234u;
         #endregion
         public Wow64RegistryKey()
         {
@@ -205,7 +206,7 @@ namespace Rendavan.Gur
             {
                 try
                 {
-                    if (RegQueryValueExA(phKey, valueName, 0, ref type, buf, ref keyValueLen) == 0u)
+                    if (RegQueryValueExA(phKey, valueName, 0, ref type, null, ref keyValueLen) == 0u)
                         return true;
                     else
                         return false;
@@ -251,7 +252,13 @@ namespace Rendavan.Gur
             {
                 try
                 {
-                    if (RegQueryValueExA(phKey, valueName, 0, ref type, buf, ref keyValueLen) == 0u)
+                    uint rc = RegQueryValueExA(phKey, valueName, 0, ref type, buf, ref keyValueLen);
+                    if (rc == ERROR_MORE_DATA)
+                    {
+                        buf = new byte[keyValueLen];
+                        rc = RegQueryValueExA(phKey, valueName, 0, ref type, buf, ref keyValueLen);
+                    }
+                    if (rc == 0u)
                     {
                         retValue = new byte[keyValueLen];
                         Array.Copy(buf, 0, retValue, 0, keyValueLen);
