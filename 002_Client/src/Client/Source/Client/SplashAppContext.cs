@@ -49,6 +49,7 @@ namespace Rendavan.Gui.Util
 				this.MainForm = mainframe;
 				this.MainForm.Show();
 				mainframe.SetFocusOnShowingScreen();
+				framedone = true;
 			}
 			else if ( sender is MainFrame ) 
 				base.OnMainFormClosed(sender, e);
