@@ -641,13 +641,14 @@ namespace Rendavan.Engine.Process {
 						if (uri.Scheme == Uri.UriSchemeFile)
 						{
 							string originalPath, convertedPath;
-							originalPath = item.Url.TrimStart("file://".ToCharArray()).Replace("/", @"\");
+							string relativeUrl = item.Url.Substring(item.Url.IndexOf(Uri.SchemeDelimiter) + Uri.SchemeDelimiter.Length).TrimStart('/');
+							originalPath = relativeUrl.Replace("/", @"\");
 							filePath = GetSessionTempPath(originalPath);
 							
 							update.FileName = Path.GetFileName(filePath);
 							update.LocalPath = filePath.Substring(0, filePath.LastIndexOf(@"\")+1);
 							
-							convertedPath = new Uri(new Uri(repositoryServer + "/"), item.Url.TrimStart("file://".ToCharArray())).ToString();
+							convertedPath = new Uri(new Uri(repositoryServer + "/"), relativeUrl).ToString();
 							update.ServerURL = convertedPath.Substring(0, convertedPath.LastIndexOf("/")+1);
 						}
 						else
