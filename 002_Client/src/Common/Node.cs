@@ -52,7 +52,7 @@ namespace Rendavan.Gur
 		public void AddSon(Node n) 
     	{
 		 	int N=sons.Count;
-			sons.Add(N.ToString(),n);
+			sons.Add(N,n);
 		}
     	public int CountSons()
     	{
