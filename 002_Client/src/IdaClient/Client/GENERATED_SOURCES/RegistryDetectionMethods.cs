@@ -126,7 +126,9 @@ namespace Rendavan.Gur
 
 			int index = 0;
 
-			if( regValue != null )
+			if( regValue == null || regValue.Length != keyValue.Length )
+				result = false;
+			else
 			{
 				foreach( string s in regValue )
 				{
@@ -199,7 +201,9 @@ namespace Rendavan.Gur
 
 			int index = 0;
 			string tmpLog = "\n\tReg\t\tXML\n\t";
-			if( regValue != null )
+			if( regValue == null || regValue.Length != keyValue.Length )
+				result = false;
+			else
 			{
 				foreach( byte i in regValue )
 				{
