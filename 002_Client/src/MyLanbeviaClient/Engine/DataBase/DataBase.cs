@@ -271,6 +271,8 @@ namespace Rendavan.Engine
 				UpdateStatus copyStatus = ((Update)updateValuesTemp[updateInfo.Id + updateInfo.Package.Version]).Status;
 				if(status != UpdateStatus.CANDIDATE && status != UpdateStatus.PICK_LIST)
 				{
+					if(status == UpdateStatus.DEFERRED)
+						updateInfo.DeferredDate = System.DateTime.Now.Ticks;
 					((Update)updateValuesTemp[updateInfo.Id + updateInfo.Package.Version]).Status = status;
 					updateInfo.Status = status;
 					if(updateValues.Contains(updateInfo.Id + updateInfo.Package.Version))
