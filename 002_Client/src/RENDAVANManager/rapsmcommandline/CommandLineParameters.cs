@@ -313,6 +313,7 @@ namespace Rendavan.CommandLine
 			catch (Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process", e);
+				throw;
 			}
 		}
 
@@ -339,6 +340,7 @@ namespace Rendavan.CommandLine
 			catch (Exception e)
 			{
 				rendavanLogger.Severe("Error on download updates process", e);
+				throw;
 			}
 		}
 
