@@ -237,7 +237,7 @@ namespace Rendavan.Environment
 
                         StreamWriter sw_reg = new StreamWriter(RegFile, true, Encoding.Unicode);
                         sw_reg.WriteLine("[" + root + "\\" + key + "]");
-                        sw_reg.WriteLine("\"" + field + "\"=\"" + val + "\"");
+                        sw_reg.WriteLine("\"" + field + "\"=\"" + (val ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                         sw_reg.Close();
                         fs_read.Close();
                         logger.Info("writting:" + field + "to reg file");
@@ -263,6 +263,10 @@ namespace Rendavan.Environment
                         else
                         {
                             reg.CreateSubKey(key);
+                            if (val == null)
+                            {
+                                val = "";
+                            }
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
                         logger.Fine("writting:" + key + "to reg file");
@@ -406,7 +410,7 @@ namespace Rendavan.Environment
                         else
                         {
                             reg.CreateSubKey(key);
-                            if (val.Length < 1)
+                            if (val == null || val.Length < 1)
                                 val = t;
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
