@@ -5,6 +5,7 @@ namespace Rendavan.Gur
 	using System.IO;
 	using System.Runtime.InteropServices;
 	using System.Text ;
+	using System.Text.RegularExpressions;
 
 	
 	/// <summary>
@@ -92,12 +93,12 @@ namespace Rendavan.Gur
 				}
 			
 			string[] destBuffer = new string[tokenCount + 1 ];
-			if(tokenCount == 0)
+			if(tokenCount < 2)
 				destBuffer[0] = path;
 			bool first = true ;
 			int destCount = 0 ;
 			
-			for(int i =0 ; i < positions.Length  ; i++)
+			for(int i =0 ; i + 1 < positions.Length  ; i++)
 			{	
 				if(positions[0] > 0)			//First char is not but there is a "%" somewhere
 				{
@@ -117,7 +118,7 @@ namespace Rendavan.Gur
 
 				destCount ++ ;
 				i ++ ;
-				if(destCount < destBuffer.Length && ((i+1) < positions.Length))
+				if(destCount < destBuffer.Length && ((i+2) < positions.Length))
 				{
 					destBuffer[destCount] = path.Substring(positions[i]+1, positions[1+i] - positions[i] -1) ;
 					destCount ++ ;
@@ -137,7 +138,7 @@ namespace Rendavan.Gur
 				for(int i = 0 ; i < n ; i ++)
 					path += destBuffer[i] ;
 
-				for ( ; path.IndexOf("\\\\") != -1 ; path = path.Replace("\\\\", "\\")) ; 
+				path = Regex.Replace(path, @"(?<=[^\s""\\])\\{2,}", "\\");
 			}
 
 			Console.WriteLine("Return Path: \"" + path + "\"");
