@@ -127,6 +127,7 @@ namespace Rendavan.Gur
             hash.Add("_RegistryKeyValue", 22);
             hash.Add("_SupportedSystems", 23);
             hash.Add("_SystemVendor", 24);
+            hash.Add("_CPUAddressWidth", 25);
 
             int[] rules = new int[26];
 
@@ -305,6 +306,12 @@ namespace Rendavan.Gur
                         case (24):
                             rulesP[24]++;
                             xPath += "[" + rulesP[24] + "]";
+                            break;
+
+                        // "_CPUAddressWidth" verifier
+                        case (25):
+                            rulesP[25]++;
+                            xPath += "[" + rulesP[25] + "]";
                             break;
                     }
 
