@@ -337,22 +337,26 @@ namespace Rendavan.Egather
         {
             get
             {
-                string[] svcNames = DriverServiceNames;
-                string[] svcVersions = DriverServiceVersions;
-                string[] svcPaths = DriverPaths;
-                string[] svsTimestamps = DriverTimeStamps;
-                DriverInformation[] driverInfo = new DriverInformation[svcNames.Length];
+                XPathNodeIterator rows = query.CreateNavigator().Select(
+                    "//SECTION[@ID='DEVICE DRIVERS AND SERVICES']/TABLE[@ID='Device Drivers']/ROW[STR[@ID='Service']]");
+                DriverInformation[] driverInfo = new DriverInformation[rows.Count];
 
-                for (int i = 0; i < driverInfo.Length; i++)
+                for (int i = 0; i < driverInfo.Length && rows.MoveNext(); i++)
                 {
                     driverInfo[i] = new DriverInformation();
-                    driverInfo[i].ServiceName = svcNames[i];
-                    driverInfo[i].ServiceVersion = svcVersions[i];
-                    driverInfo[i].DriverPath = svcPaths[i];
-                    driverInfo[i].ServiceDate = svsTimestamps[i];
+                    driverInfo[i].ServiceName = GetRowCell(rows.Current, "Service");
+                    driverInfo[i].ServiceVersion = GetRowCell(rows.Current, "Version");
+                    driverInfo[i].DriverPath = GetRowCell(rows.Current, "Path");
+                    driverInfo[i].ServiceDate = GetRowCell(rows.Current, "Timestamp");
                 }
                 return driverInfo;
             }
+        }
+
+        private string GetRowCell(XPathNavigator row, string id)
+        {
+            XPathNavigator cell = row.SelectSingleNode("STR[@ID='" + id + "']");
+            return (cell == null) ? null : cell.Value;
         }
         /// <summary>
         /// Returns an array harddisk firmwares
@@ -656,7 +660,7 @@ namespace Rendavan.Egather
             string value = GetSingleValue(section, table, row, id, DEC);
             try
             {
-                decOut = Convert.ToInt16(value);
+                decOut = Convert.ToInt32(value);
             }
             catch (System.Exception e)
             {
