@@ -33,7 +33,7 @@ namespace Rendavan.Gur
 		{
 			em = EnvironmentManager.Instance;
 			if(em.DebugEnable.Equals("YES"))
-                gD=new GurDebugger(this.EGatherParser);
+                gD=new GurDebugger(EgatherManager.Egather);
 		}
 	    public void SetXmlDescriptor(Update ud)
 		{
