@@ -58,8 +58,9 @@ namespace Rendavan.Beans
         {
             get
             {
-                if ((CoreqUpdates != null) && (CoreqUpdates.Length > 0))
+                if (!evaluatingDependence && (CoreqUpdates != null) && (CoreqUpdates.Length > 0))
                 {
+                    evaluatingDependence = true;
                     for (int i = 0; i < CoreqUpdates.Length; i++)
                     {
                         detectDependence = detectDependence && (CoreqUpdates[i].Detector.DetectInstalled || 
@@ -69,6 +70,7 @@ namespace Rendavan.Beans
                             break;
                         }
                     }
+                    evaluatingDependence = false;
                 }
 
                 return detectDependence;
@@ -174,6 +176,7 @@ namespace Rendavan.Beans
         private Update[] coreqUpdates;
         private bool detectInstalled;
         private bool detectDependence;
+        private bool evaluatingDependence;
         private RendavanLogger rendavanLog;
     }
 }
