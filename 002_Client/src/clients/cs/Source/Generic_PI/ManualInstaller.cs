@@ -67,6 +67,7 @@ namespace Rendavan.GenericPackageInstaller
 			catch (Exception)
 			{
 				logger.Logger.Log(Level.WARNING, string.Format("An error ocurred trying to install {0} update", update.Title));
+				return false;
 			}
 
 			return true;
