@@ -106,7 +106,7 @@ namespace Rendavan.GenericPackageInstaller
 					long intOP=0;
 					long[] longFR = new long[0];
 					longFR = StringUtilities.ExtractDataFromRCFailureString(installCommands.RCfailure);
-					for(intIdx=0 ; intIdx < longFR.Length; intIdx ++)
+					for(intIdx=0 ; intIdx < longFR.Length && output != Int64.MinValue; intIdx ++)
 					{
 						intOP = longFR[intIdx] & output;
 						if(intOP == 0)
