@@ -16,9 +16,9 @@ namespace Rendavan.GenericPackageInstaller
 		{
 			internal _PROCESSOR_INFO_UNION uProcessorInfo;
 			public uint dwPageSize;
-			public uint lpMinimumApplicationAddress;
-			public uint lpMaximumApplicationAddress;
-			public uint dwActiveProcessorMask;
+			public System.UIntPtr lpMinimumApplicationAddress;
+			public System.UIntPtr lpMaximumApplicationAddress;
+			public System.UIntPtr dwActiveProcessorMask;
 			public uint dwNumberOfProcessors;
 			public uint dwProcessorType;
 			public uint dwAllocationGranularity;
@@ -37,7 +37,7 @@ namespace Rendavan.GenericPackageInstaller
 			internal ushort wReserved;
 		}
 
-		[DllImport("kernel32.dll",EntryPoint="GetSystemInfo")]
+		[DllImport("kernel32.dll",EntryPoint="GetNativeSystemInfo")]
 		private static extern void GetSystemInfo(ref SYSTEM_INFO pSI);
 
 		public static uint Architecture()
