@@ -235,7 +235,7 @@ namespace Rendavan.Engine.Process
 						
 			DataBase database = DataBase.Instance;
 
-			for(int i=totalInstall ;  i < InstallUpdates.Count ;i++)
+			for(int i=rebootIndex ;  i < InstallUpdates.Count ;i++)
 			{
 
 				Update update = (Update)InstallUpdates[i];
@@ -437,6 +437,7 @@ namespace Rendavan.Engine.Process
 							if(totalInstall < InstallUpdates.Count)
 							{
 								logger.Logger.Log(Level.INFO,  string.Format("********The package has reboot type forced or shutdown********"));
+								rebootIndex = i + 1;
 								SaveStatus();
 								WriteInRegistry();
 							}
@@ -492,10 +493,14 @@ namespace Rendavan.Engine.Process
 					catch(FileNotFoundException file_ex)//this exception should be in the Generic Installer
 					{
 						logger.Logger.Log(Level.FATAL,  string.Format("File not found"));
+						database.ChangeStatus(photo_update,UpdateStatus.INSTALL_FAILED);
+						database.ChangeInstallDate(photo_update);
 					}
 					catch(Exception ex)
 					{
 						logger.Logger.Log(Level.FATAL,  string.Format( "Unknown error ocurred while installing {0}", currentUpdateName ), ex);
+						database.ChangeStatus(photo_update,UpdateStatus.INSTALL_FAILED);
+						database.ChangeInstallDate(photo_update);
 					}
 					finally
 					{
@@ -535,6 +540,7 @@ namespace Rendavan.Engine.Process
 		private ArrayList DeferredUpdates = null;
 
 		private int totalInstall = 0;
+		private int rebootIndex = 0;
 		private DataBase database = null;
 
 		//For sorting
