@@ -296,6 +296,8 @@ namespace Telrevex.FileDownloader
         private void Reset()
         {
             this.finished = false;
+            this.totalbytes = 0;
+            this.downloadedbytes = 0;
         }
 
         /// <summary>
