@@ -258,8 +258,9 @@ namespace Telrevex.FileDownloader {
 						if (Logger.IsLoggeable(Level.Info))
 							Logger.Log(Level.Fine, "The directory structure: " + fileInfo.DirectoryName + " created successfully");
 					}
-					if(DownloadedBytes == 0 || !File.Exists(pathLocation)) {
+					if(DownloadedBytes == 0 || !File.Exists(pathLocation) || webResponse.StatusCode != HttpStatusCode.PartialContent) {
 						//Get the file stream ready to write the data downloaded
+						downloadedBytes = 0;
 						stream = new FileStream(pathLocation,FileMode.Create);
 					} 
 					else {
