@@ -169,6 +169,7 @@ namespace Telrevex.Nls
 				if(ovrLang != null && ovrLang.Length > 0 && canLoadOvrLanguage())
 				{
 					activeLanguage = ovrLang;
+					lps = toLpsLanguage(ovrLang);
 					langLoadedType = LanguageType.Override;
 					resolved = true;
 				}
@@ -184,6 +185,7 @@ namespace Telrevex.Nls
 				if(! resolved && OSLanguage.Length > 0 && canLoadOsLanguage())
 				{
 					activeLanguage = osLang;
+					lps = toLpsLanguage(CultureInfo.InstalledUICulture.ThreeLetterWindowsLanguageName);
 					langLoadedType = LanguageType.OS;
 					resolved = true;
 				}
@@ -199,6 +201,7 @@ namespace Telrevex.Nls
 				if(! resolved && defLang.Length > 0 && canLoadDefaultLanguage())
 				{
 					activeLanguage = defLang;
+					lps = toLpsLanguage(defLang);
 					langLoadedType = LanguageType.Default;
 					resolved = true;
 				}
@@ -214,6 +217,7 @@ namespace Telrevex.Nls
 				if(! resolved && canLoadEnglish())
 				{
 					activeLanguage = EN;
+					lps = toLpsLanguage(EN);
 					langLoadedType = LanguageType.English;
 					resolved = true;
 				}
@@ -273,12 +277,10 @@ namespace Telrevex.Nls
 				try
 				{					
 					lang = parser.Languages[notNlsLang].NLS;					
-					lps = parser.Languages[notNlsLang].LPS;					
 				}
 				catch(Exception)
 				{
 					lang = notNlsLang;					
-					lps = notNlsLang;
 				}
 				
 			}
@@ -286,6 +288,19 @@ namespace Telrevex.Nls
 			return lang;
 		}
 		#endregion
+
+		private string toLpsLanguage(string notNlsLang)
+		{
+			string lang = notNlsLang.ToUpper();
+			try
+			{
+				return parser.Languages[lang].LPS;
+			}
+			catch(Exception)
+			{
+				return lang;
+			}
+		}
 
 		private bool existsNlsLanguageDir(string nlsLang)
 		{
