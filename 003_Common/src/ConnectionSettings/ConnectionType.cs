@@ -29,6 +29,8 @@ namespace Telrevex.ConnectionSettings
 				hostIP = hostIP.Substring(5);
 			else if (hostIP.IndexOf("http") >= 0) 
 				hostIP = hostIP.Substring(4);
+			if (hostIP.StartsWith("://"))
+				hostIP = hostIP.Substring(3);
 		  
 			try 
 			{
