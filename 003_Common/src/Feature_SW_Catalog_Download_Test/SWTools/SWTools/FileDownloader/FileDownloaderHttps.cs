@@ -238,7 +238,7 @@ namespace Telrevex.FileDownloader
 							if (fileDownloaded)
 							{
 								if (finished) return;
-								if (bean.CRC != null && !CacheFile(bean))
+								if (bean.CRC != null && bean.CRC != "" && !CacheFile(bean))
 								{
 									bean.Status = DownloadStatus.Failed;
 									Logger.Log(Level.Warning, bean.LocalPath + " was deleted after being downloaded because didn't matched with the CRC reveived from Quest");
