@@ -29,7 +29,7 @@ namespace Telrevex.Util
 
 		public bool CheckValidationResult(ServicePoint srvPoint, X509Certificate certificate, WebRequest request, int certificateProblem)
 		{
-			if (certificate == null || certificates == null)
+			if (certificate == null || certificates == null || certificateProblem != 0)
 				return false;
 
 			string subject = certificate.Subject;
