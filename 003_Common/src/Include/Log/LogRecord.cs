@@ -181,7 +181,7 @@ namespace Telrevex.Util.Log
 		{
 			System.DateTime now = System.DateTime.Now;
 			this.date = now.ToString("yyyy-MM-dd");
-			this.time = now.ToString("hh:mm:ss");
+			this.time = now.ToString("HH:mm:ss");
 		}
 		#endregion
 
