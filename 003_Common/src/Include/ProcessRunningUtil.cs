@@ -117,12 +117,13 @@ namespace Telrevex.Util
 		{
 			bool result = false;
 
+			IntPtr snapShotHandle = IntPtr.Zero;
 			try
 			{
 				PROCESSENTRY32 processInfo = new PROCESSENTRY32();
 				processInfo.dwSize = (uint) Marshal.SizeOf(typeof(PROCESSENTRY32));
 
-				IntPtr snapShotHandle = CreateToolhelp32Snapshot((uint)SnapshotFlags.Process,0);
+				snapShotHandle = CreateToolhelp32Snapshot((uint)SnapshotFlags.Process,0);
 				
 				if (Process32First(snapShotHandle,ref processInfo ))
 				{
@@ -146,6 +147,11 @@ namespace Telrevex.Util
 			{
 				logger.Log(Telrevex.Util.Log.Level.Severe, "Can't get the process from snapshot. error message: "+e.Message);
 				result = false;
+			}
+			finally
+			{
+				if (snapShotHandle != IntPtr.Zero && snapShotHandle != new IntPtr(-1))
+					CloseHandle(snapShotHandle);
 			}
 
 			return result;
@@ -187,6 +193,8 @@ namespace Telrevex.Util
 		private static extern bool Process32First([In]IntPtr hSnapshot, ref PROCESSENTRY32 lppe);
 		[DllImport("kernel32", CharSet=CharSet.Auto, SetLastError=true)]
 		private static extern bool Process32Next([In]IntPtr hSnapshot, ref PROCESSENTRY32 lppe);
+		[DllImport("kernel32", SetLastError=true)]
+		private static extern bool CloseHandle([In]IntPtr hObject);
 
 		
 		[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
