@@ -46,7 +46,7 @@ namespace Telrevex.Util
         /// <param name="newValue">dst</param>
         public static string IncaseSensitiveReplace(string src, string oldValue, string newValue)
         {
-            Regex re = new Regex(oldValue, RegexOptions.IgnoreCase);
+            Regex re = new Regex(Regex.Escape(oldValue), RegexOptions.IgnoreCase);
             return re.Replace(src, newValue);
         }
 		/// <summary>
