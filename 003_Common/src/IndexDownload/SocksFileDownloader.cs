@@ -241,6 +241,7 @@ namespace Telrevex.FileDownloader
                 SetResponseHeaders();
             } catch (System.Exception e) {
                 logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
+                throw;
             }
         }
 
@@ -273,7 +274,9 @@ namespace Telrevex.FileDownloader
                 foreach (string header in webHeadersArray) {
                     int pos = header.IndexOf(":");
                     if (pos > 0) {
-                        webResponse.Add(header.Substring(0, pos).Trim(), header.Substring(pos + 1).Trim());
+                        string key = header.Substring(0, pos).Trim();
+                        string val = header.Substring(pos + 1).Trim();
+                        webResponse[key] = webResponse.ContainsKey(key) ? webResponse[key] + ", " + val : val;
                     }
                 }
             } catch (System.Exception e) {
