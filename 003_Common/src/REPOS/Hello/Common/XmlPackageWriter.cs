@@ -204,6 +204,7 @@ namespace Telrevex.XmlPackageProcessor
 
 		public static void writeSeverity(SeverityElement severity, XmlTextWriter writer, SeverityOverrideElement so)
 		{
+			pcd = PCDDescriptorVersionValue.Instance;
 			if (severity != null && (pcd.PCDDescriptorVersion == "230X" || pcd.PCDDescriptorVersion == "230x"))
 				severity.Type = SeverityType.Extra;
 			if (severity != null)
