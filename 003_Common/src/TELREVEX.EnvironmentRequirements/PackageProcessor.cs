@@ -155,7 +155,7 @@ namespace Telrevex.XmlPackageProcessor
 		private bool fillFilesInfo()
 		{
 			bool result = true;
-			if (package.Files != null)
+			if (package != null && package.Files != null)
 			{
 				result = result && fillFileInfoFromList(package.Files.Installers);
 				result = result && fillFileInfoFromList(package.Files.Readmes);
