@@ -880,7 +880,8 @@ namespace Telrevex.XmlPackageProcessor
 				if(t!=null)
 				{
 					ret = Misc.CompareArrays(OSs,t.OSs,false) && Misc.CompareArrays(MTMs,t.MTMs,false);
-					if(ret && OSLangs!=null && t.OSLangs!=null && OSLangs.Length == t.OSLangs.Length)
+					ret = ret && (OSLangs==t.OSLangs || (OSLangs!=null && t.OSLangs!=null && OSLangs.Length == t.OSLangs.Length));
+					if(ret && OSLangs!=null)
 					{
 						for(int i=0;i<OSLangs.Length && ret!=false;i++)
 							ret=object.Equals(OSLangs[i],t.OSLangs[i]);
@@ -1202,7 +1203,7 @@ namespace Telrevex.XmlPackageProcessor
 				set
 				{
 					if(value!=null)
-						if(value.Count>0)
+						if(value.Count>0 && rules.Count>0)
 							rules[0]=value[0];
 						else
 							rules = value;
@@ -1831,9 +1832,20 @@ namespace Telrevex.XmlPackageProcessor
 				bool ret = false;
 				if(t!=null)
 				{
-					ret = object.Equals(this.File,t.File) && this.OperatorDT == t.OperatorDT && this.Date == t.Date && this.TimeZone == t.TimeZone;
+					ret = object.Equals(this.File,t.File) && this.OperatorDT == t.OperatorDT && SameArrays(this.Date,t.Date) && SameArrays(this.TimeZone,t.TimeZone);
 				}
 				return ret;
+			}
+			private static bool SameArrays(Array a, Array b)
+			{
+				if(a==b)
+					return true;
+				if(a==null || b==null || a.Length!=b.Length)
+					return false;
+				for(int i=0;i<a.Length;i++)
+					if(!object.Equals(a.GetValue(i),b.GetValue(i)))
+						return false;
+				return true;
 			}
 			public override string ToString()
 			{
