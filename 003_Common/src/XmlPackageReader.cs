@@ -491,7 +491,8 @@ namespace Telrevex.XmlPackageProcessor
                 }
 
                 foreach (XmlNode child in node.ChildNodes)
-                    list.Add(loadFile(child));
+                    if (String.Compare(child.Name, "File") == 0)
+                        list.Add(loadFile(child));
             }
 
             if (extrasImages != null)
@@ -954,7 +955,7 @@ namespace Telrevex.XmlPackageProcessor
                             dates[1] = parseDateString(dateString[1].Trim());
                             fileDate.Date = dates;
                         }
-                        string[] timeZoneString = getAttribute(nodes[1], "TimeZone").Split(',');
+                        string[] timeZoneString = (getAttribute(nodes[1], "TimeZone") ?? String.Empty).Split(',');
                         if (timeZoneString.Length >= 2)
                         {
                             short[] timeZone = new short[2];
@@ -1580,7 +1581,14 @@ namespace Telrevex.XmlPackageProcessor
             {
                 infCmd = new INFCmdElement();
                 XmlNode[] nodes = getElementsList(node, new String[] { "INFfile", "Mfg" });
-                infCmd.Id = (Language)Enum.Parse(Language.EN.GetType(), getAttribute(node, "id"), true);
+                try
+                {
+                    infCmd.Id = (Language)Enum.Parse(Language.EN.GetType(), getAttribute(node, "id"), true);
+                }
+                catch (ArgumentException)
+                {
+                    infCmd.Id = Language.EN;
+                }
                 if (nodes != null)
                 {
                     infCmd.INFfile = nodes[0] != null ? nodes[0].InnerText : null;
