@@ -371,6 +371,8 @@ namespace Rendavan {
 
             try
             {
+                if (System.IO.File.Exists(Startup.UTS_TEMP_FILE))
+                    System.IO.File.Delete(Startup.UTS_TEMP_FILE);
                 System.IO.File.Move(Startup.UTS_FILE, Startup.UTS_TEMP_FILE);
             }
             catch (Exception)
