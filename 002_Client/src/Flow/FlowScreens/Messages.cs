@@ -360,7 +360,8 @@ namespace Rendavan.Gui.FlowScreens
 
 		public void HideMessage()
 		{
-			cancel.PerformClick();
+			if (Visible)
+				Close();
 		}
 	}
 }
