@@ -273,8 +273,10 @@ namespace Rendavan.Tests
 			HttpListener listener = Serve(serverPort, false, new StringBuilder());
 			try
 			{
-				ThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"), port, "127.0.0.1:" + port, "update.rendavan.test",
-					delegate { Assert.Equal(CONNECTION_TYPE.PROXY, DownloadPkg1("http://update.rendavan.test:" + serverPort + "/pkg1.exe")); });
+				// the proxy given as host:port, and as a url
+				foreach (string proxyServer in new string[] { "127.0.0.1:" + port, "http://127.0.0.1:" + port })
+					ThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"), port, proxyServer, "update.rendavan.test",
+						delegate { Assert.Equal(CONNECTION_TYPE.PROXY, DownloadPkg1("http://update.rendavan.test:" + serverPort + "/pkg1.exe")); });
 			}
 			finally
 			{

@@ -370,6 +370,15 @@ namespace Rendavan.Tests
 			Update[] ordered = new OrderOfInstallProcessor().ProcessUpdates(new Update[] {
 				Candidate("updateserver/pkgs/srv03", "2.00"), Candidate("updateserver/pkgs/srv01", "1.00") });
 			Assert.Equal(new string[] { "srv01", "srv03" }, ordered.Select(u => u.Id).ToArray());
+
+			// srv01 and srv03 need each other, srv03 needs loc01 too: each comes once, after loc01
+			Update loc01 = Candidate("localrepo/loc01", "1.00"), srv01 = Candidate("updateserver/pkgs/srv01", "1.00"),
+				srv03 = Candidate("updateserver/pkgs/srv03", "2.00");
+			string srv01File = srv01.LocalPath + srv01.FileName, srv03File = srv03.LocalPath + srv03.FileName;
+			File.WriteAllText(srv01File, File.ReadAllText(srv01File).Replace("</Package>", "<_Coreq name=\"SRV03\"/></Package>"));
+			File.WriteAllText(srv03File, File.ReadAllText(srv03File).Replace("</Package>", "<_Coreq name=\"LOC01\"/></Package>"));
+			ordered = new LoadCoreqsProcessor().ProcessUpdates(new Update[] { srv03, srv01, loc01 });
+			Assert.Equal(new string[] { "loc01", "srv01", "srv03" }, ordered.Select(u => u.Id).ToArray());
 		}
 
 		[Fact]
@@ -377,15 +386,19 @@ namespace Rendavan.Tests
 		{
 			DataBase db = DataBase.Instance;
 			Update expiring = Candidate("updateserver/pkgs/srv01", "1.00"), recent = Candidate("updateserver/pkgs/srv03", "2.00");
+			// deferred today and saved with that date
+			Update today = Candidate("localrepo/loc01", "1.00");
 			db.Add(expiring);
 			db.Add(recent);
+			db.Add(today);
 			db.ChangeStatus(expiring, UpdateStatus.DEFERRED);
 			db.ChangeStatus(recent, UpdateStatus.DEFERRED);
+			db.ChangeStatus(today, UpdateStatus.DEFERRED);
 			expiring.DeferredDate = DateTime.Now.AddDays(-31).Ticks;
 			recent.DeferredDate = DateTime.Now.AddDays(-29).Ticks;
 			SuSdk sdk = Restart();
 			Assert.Equal("srv01 1.00 EXPIRED", Ids(sdk.GetUpdatesByStatus(UpdateStatus.EXPIRED)));
-			Assert.Equal("srv03 2.00 DEFERRED", Ids(sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED)));
+			Assert.Equal("loc01 1.00 DEFERRED,srv03 2.00 DEFERRED", Ids(sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED)));
 			sdk.DeleteExpiredAndNotSupportedUpdates();
 			Assert.Empty(sdk.GetUpdatesByStatus(UpdateStatus.EXPIRED));
 		}
