@@ -68,7 +68,7 @@ namespace Rendavan.Tests
 			SortedDictionary<string, string> keys = new SortedDictionary<string, string>();
 			List<string> ntKeys = new List<string>();
 			string root = RepositoryRoot();
-			foreach (string folder in new string[] { "001_UNCObject", "002_Client", "003_Common", "004_Main" })
+			foreach (string folder in new string[] { "Rendavan", "Telrevex", "UNCRemoting", "SetFront" })
 				foreach (string file in Directory.GetFiles(Path.Combine(root, folder), "*.cs", SearchOption.AllDirectories))
 				{
 					string text = File.ReadAllText(file);
