@@ -331,9 +331,7 @@ namespace Rendavan.Gui.Util
 						currentstep++;
 						if (currentstep == 1 && currentgroup.Equals("HelloGroup"))
 						{
-							var tmpCurrentStep = currentstep;
-							currentstep = tmpCurrentStep + 1;
-							this.GotoStep(tmpCurrentStep);
+							this.GotoStep(currentstep++);
 							this.progressscreen.ProgressImage = ResourceManager.Sending;
 						}
 						if (currentstep == 3)
