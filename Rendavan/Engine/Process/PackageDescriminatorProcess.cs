@@ -112,17 +112,17 @@ namespace Rendavan.Engine.Process
 
 
     private bool IsUpdateSupported(Update reviewedUpdate, Update[] updateList) {
-      bool flag = false;
+      bool listed = false;
       bool result = false;
       for (int i = 0; i < updateList.Length; i++) {
         if (String.Compare(reviewedUpdate.Id, updateList[i].Id, true, CultureInfo.InvariantCulture) == 0) {
           rendavanLogger.Fine("In -> " + updateList[i].Status);
           rendavanLogger.Fine("true will be returned");
-          flag = true;
+          listed = true;
           break;
         }
       }
-      if (flag) {
+      if (listed) {
         result = true;
       } else {
         // TENEMOS QUE VERIFICAR QUE EL REPOSITORIO LOCAL CORRESPONDA AL DEL ARCHIVO, SI CORRESPONDE QUIERE DECIR QUE YA ESTÁ SOPORTADO,
