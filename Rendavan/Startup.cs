@@ -123,7 +123,7 @@ namespace Rendavan {
             }
             catch (Exception ex)
             {
-                Console.WriteLine( ex.Message.ToString() );
+                Console.WriteLine( ex.Message );
             }
             Rendavan.Startup.CleanTemp();
             RegistryUtilities.DeleteRegName( RegistryUtilities.REGUTIL_KEYS.REGUTIL_KEY_HKEY_LOCAL_MACHINE, 

@@ -96,7 +96,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                     return null;
                 }
             }
@@ -181,7 +181,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -201,7 +201,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -221,7 +221,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -241,7 +241,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -261,7 +261,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return timestamps;
             }
@@ -283,7 +283,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return serviceNames;
             }
@@ -304,7 +304,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return serviceNameVersion;
             }
@@ -325,7 +325,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return driverPaths;
             }
@@ -373,7 +373,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -393,7 +393,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return value;
             }
@@ -431,7 +431,7 @@ namespace Rendavan.Egather
                 }
                 catch (System.Exception e)
                 {
-                    rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Level.ERROR, e.Message);
                 }
                 return (PnPIDs != null) ? (string[])PnPIDs.ToArray(typeof(System.String)) : new String[] { "" };
             }
@@ -589,7 +589,7 @@ namespace Rendavan.Egather
             }
             catch (System.Exception e)
             {
-                rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                rendavanLogger.Logger.Log(Level.ERROR, e.Message);
             }
 
             return null;
@@ -664,7 +664,7 @@ namespace Rendavan.Egather
             }
             catch (System.Exception e)
             {
-                rendavanLogger.Logger.Log(Level.ERROR, e.Message.ToString());
+                rendavanLogger.Logger.Log(Level.ERROR, e.Message);
             }
             return decOut;
         }

@@ -68,7 +68,7 @@ namespace Rendavan.Environment
                     Rendavan.Gur.Wow64.EnableRedirection();
                     if (val1 != null)
                     {
-                        val = System.Text.Encoding.Default.GetString(val1).ToString().TrimEnd(new char[] { '\0' });
+                        val = System.Text.Encoding.Default.GetString(val1).TrimEnd(new char[] { '\0' });
                         MatchingTable.GetLevel(root, key, field);
                     }
                     else
@@ -86,7 +86,7 @@ namespace Rendavan.Environment
                         byte[] val1 = Rendavan.Gur.Wow64RegistryKey.QueryRegValue(root, key, field, Rendavan.Gur.RegType.STRING);
                         if (val1 != null)
                         {
-                            val = System.Text.Encoding.Default.GetString(val1).ToString().TrimEnd(new char[] { '\0' });
+                            val = System.Text.Encoding.Default.GetString(val1).TrimEnd(new char[] { '\0' });
                             MatchingTable.GetLevel(root, key, field);
                         }
                         else
@@ -292,8 +292,8 @@ namespace Rendavan.Environment
 
                     byte[] val2 = Rendavan.Gur.Wow64RegistryKey.QueryRegValue(root, key, field, Rendavan.Gur.RegType.STRINGARRAY);
                     Rendavan.Gur.Wow64.EnableRedirection();
-                    val = System.Text.Encoding.Default.GetString(val2).ToString();
-                    string val1up = val.ToString().TrimEnd(new char[] { '\0' });
+                    val = System.Text.Encoding.Default.GetString(val2);
+                    string val1up = val.TrimEnd(new char[] { '\0' });
                     val1 = val1up.Split(new char[] { '\0' });
                 }
                 else
@@ -303,8 +303,8 @@ namespace Rendavan.Environment
                     if (returnBool != false)
                     {
                         byte[] val2 = Rendavan.Gur.Wow64RegistryKey.QueryRegValue(root, key, field, Rendavan.Gur.RegType.STRINGARRAY);
-                        val = System.Text.Encoding.Default.GetString(val2).ToString();
-                        string val1up = val.ToString().TrimEnd(new char[] { '\0' });
+                        val = System.Text.Encoding.Default.GetString(val2);
+                        string val1up = val.TrimEnd(new char[] { '\0' });
                         val1 = val1up.Split(new char[] { '\0' });
                     }
                 }

@@ -77,7 +77,7 @@ namespace Rendavan.Sdk
             }
             catch (System.NullReferenceException e)
             {
-                System.Console.WriteLine(e.Message.ToString());
+                System.Console.WriteLine(e.Message);
             }
             return true;
         }
