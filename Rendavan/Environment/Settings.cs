@@ -206,6 +206,10 @@ namespace Rendavan.Environment
         /// <param name="val">val</param>
         public static void setRegistryValueSZ(string root, string key, string field, string val)
         {
+            if (val == null)
+            {
+                val = "";
+            }
             if (MatchingTable.WriteOrNot(root, key, field))
             {
                 if (!Telrevex.Util.EnvironmentUtilities.IsAdministrator && !Telrevex.Util.EnvironmentUtilities.IsWindowsVista)
@@ -237,7 +241,7 @@ namespace Rendavan.Environment
 
                         StreamWriter sw_reg = new StreamWriter(RegFile, true, Encoding.Unicode);
                         sw_reg.WriteLine("[" + root + "\\" + key + "]");
-                        sw_reg.WriteLine("\"" + field + "\"=\"" + (val ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                        sw_reg.WriteLine("\"" + field + "\"=\"" + val.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                         sw_reg.Close();
                         fs_read.Close();
                         logger.Info("writting:" + field + "to reg file");
@@ -254,19 +258,11 @@ namespace Rendavan.Environment
                     {
                         if (null != reg.OpenSubKey(key))
                         {
-                            if (val == null)
-                            {
-                                val = "";
-                            }
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
                         else
                         {
                             reg.CreateSubKey(key);
-                            if (val == null)
-                            {
-                                val = "";
-                            }
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
                         logger.Fine("writting:" + key + "to reg file");
@@ -401,17 +397,15 @@ namespace Rendavan.Environment
                     RegistryKey reg = getRegistryKey(root);
                     if (reg != null)
                     {
+                        if (val == null || (val.Length < 1))
+                            val = t;
                         if (null != reg.OpenSubKey(key))
                         {
-                            if (val == null || (val.Length < 1))
-                                val = t;
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
                         else
                         {
                             reg.CreateSubKey(key);
-                            if (val == null || val.Length < 1)
-                                val = t;
                             reg.OpenSubKey(key, true).SetValue(field, val);
                         }
 
