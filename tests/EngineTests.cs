@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
@@ -225,6 +227,25 @@ namespace Rendavan.Tests
 			Assert.Equal("SRV03 2.00\n", File.ReadAllText(MARKERS + "srv03.installed"));
 			Assert.Equal(3, Restart().GetUpdatesByStatus(UpdateStatus.INSTALL_SUCCESSFUL).Length);
 			Assert.Empty(SuSdk.Instance.GetApplicableUpdates(null, null));
+
+			// a session file holding a type that the data base does not store is not loaded
+			SuSdk.Instance.ShutDownApplication();
+			using (FileStream file = File.Create(session + "updates.ser"))
+				new BinaryFormatter().Serialize(file, new Hashtable[] { new Hashtable { { "x", new NotStored() } }, new Hashtable() });
+			Assert.Empty(SuSdk.Instance.GetUpdatesByStatus(UpdateStatus.INSTALL_SUCCESSFUL));
+			Assert.False(NotStored.Built);
+		}
+
+		[Serializable]
+		private class NotStored
+		{
+			public static bool Built;
+
+			[OnDeserialized]
+			private void Deserialized(StreamingContext context)
+			{
+				Built = true;
+			}
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rendavan.Engine.DataBaseExceptions;
 using Rendavan.Environment;
@@ -72,6 +73,7 @@ namespace Rendavan.Engine
 			try
 			{
 				BinaryFormatter bformatter = new BinaryFormatter();
+				bformatter.Binder = new StoredTypesBinder();
 				object[] getObject = ((object[])bformatter.Deserialize(file));
 				updateValues = (Hashtable)getObject[0];
 				updateValuesTemp = (Hashtable)getObject[1];
@@ -569,5 +571,19 @@ namespace Rendavan.Engine
 
 		#endregion
 
+		/// <summary>
+		/// Lets the file name only the types that the data base stores: the updates with their
+		/// packages, and the tables and lists that hold them.
+		/// </summary>
+		private class StoredTypesBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || (type.Assembly != typeof(DataBase).Assembly && type != typeof(Hashtable) && type != typeof(ArrayList)))
+					throw new SerializationException("The data base does not store " + typeName);
+				return type;
+			}
+		}
 	}
 }
