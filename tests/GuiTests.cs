@@ -123,6 +123,20 @@ namespace Rendavan.Tests
 			}
 			// the dialog disabled the main window while it was shown
 			Assert.True(frame.Enabled);
+
+			// the dialog shows the title that it is given
+			ArrayList answered = new ArrayList();
+			timer = AnswerDialogs(frame, true, answered);
+			try
+			{
+				UserInformation.ShowUserInformation(model.SystemProperties, "Your computer", frame);
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			Assert.Equal("Your computer", ((Control)typeof(UserInformation).GetField("masthead", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(answered[0])).Text);
 		}
 
 		[Fact]

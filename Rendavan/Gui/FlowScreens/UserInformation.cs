@@ -259,8 +259,8 @@ namespace Rendavan.Gui.FlowScreens
 			Text = ResourceManager.ProductName;
 			Icon = ResourceManager.Icon;
 
-			masthead.Text	 = mh;
 			SetNLSTexts();
+			masthead.Text	 = mh;
 			
 			if (!promptMTM)
 			{
