@@ -235,6 +235,11 @@ namespace Rendavan.Tests
 			em.SchedulerRunOn = "31";
 			Assert.Throws<Telrevex.Commonscheduler.SchedulerException>(() => SchedulerManager.Instance.Save());
 			Assert.Equal("4", Value(COMMON_SCHEDULER_KEY, "Mode"));
+
+			// the schedule screen's values: a notify option out of range puts the search mode back to recommended
+			em.SchedulerNotifyOptions = "LATER";
+			Assert.Equal("RECOMMENDED", new Rendavan.Gui.GUIModel(Rendavan.Gui.Util.ScreenNames.SCHEDULE_UPDATES).SchedulerInfo.TypeOfUpdatesKey);
+			Assert.Equal("RECOMMENDED", em.SchedulerSearchMode);
 		}
 
 		[Fact]

@@ -153,7 +153,6 @@ namespace Rendavan.Gui {
 					EnvironmentManager environment = EnvironmentManager.Instance;
 					schedulerinfo = new SchedulerInfo();
 					schedulerinfo.EnabledKey = environment.SchedulerAbility;
-					schedulerinfo.TypeOfUpdatesKey = environment.SchedulerSearchMode;
 					if (((environment.SchedulerSearchMode != "RECOMMENDED") && (environment.SchedulerSearchMode != "CRITICAL")) || 
 						((environment.SchedulerNotifyOptions != "DOWNLOADANDINSTALL -INCLUDEREBOOT")
 						 && (environment.SchedulerNotifyOptions != "DOWNLOADANDINSTALL")
@@ -165,6 +164,7 @@ namespace Rendavan.Gui {
 					else if ((environment.SchedulerSearchMode == "RECOMMENDED") && (environment.SchedulerNotifyOptions != "NOTIFY"))
 						environment.SchedulerNotifyOptions = "NOTIFY";
 
+					schedulerinfo.TypeOfUpdatesKey = environment.SchedulerSearchMode;
 					schedulerinfo.FrequencyKey = environment.SchedulerFrecuency;
 					schedulerinfo.RunOnKey = environment.SchedulerRunOn;
 					schedulerinfo.RunAtKey = environment.SchedulerRunAt;
