@@ -153,6 +153,14 @@ namespace Rendavan.Tests
 				GeneralDownloader downloader = new GeneralDownloader();
 				Assert.False(downloader.Download(missing));
 				Assert.False(downloader.DnsResolveErrorFlag);
+
+				// a downloader given no logger logs nothing
+				IFileDownloader direct = FactoryFileDownloader.GetInstance(new ConnectionSettingsBean());
+				direct.connectionSettingsBean = new ConnectionSettingsBean();
+				direct.fileToDownloadBean = good;
+				direct.StartDownload();
+				Assert.Equal(200, direct.ResponseStatus);
+				Assert.Equal(content, File.ReadAllBytes(good.LocalPath));
 			}
 			finally
 			{

@@ -31,7 +31,7 @@ namespace Telrevex.FileDownloader {
 		/// <summary>
 		/// The logger for this class instances, if no logger is provided, nothing is logged.
 		/// </summary>
-		private ILogger logger = null;
+		private ILogger logger = new NullLogger();
 		/// <summary>
 		/// Flag to indicate if the response erro stream will be written
 		/// in the local destination file, default is true

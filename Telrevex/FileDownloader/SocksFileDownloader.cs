@@ -9,7 +9,7 @@ namespace Telrevex.FileDownloader
         private int responseStatus = 0;
         private long totalBytes = 0;
         private int blockSize = 4096;
-        private Telrevex.Util.Log.ILogger logger = null;
+        private Telrevex.Util.Log.ILogger logger = new Telrevex.Util.Log.NullLogger();
         private Telrevex.ConnectionSettings.ConnectionSettingsBean connectionBean = null;
         private FileToDownloadBean fileBean = null;
         private string request = null;
