@@ -197,6 +197,10 @@ namespace Rendavan.Tests
 			UserClick(Find<SUCheckBox>(Row(back, updates[1]))[0]);
 			Assert.Equal(UpdateDetails.ReviewType.PICKLIST, back.OptionalDetails[0].Type);
 			Assert.Equal(DeferStatus.UNCHECKED, Row(back, updates[1]).UpdateDeferStatus);
+
+			// a review row made with no update is empty
+			using (ReviewUpdate empty = new ReviewUpdate())
+				Assert.Null(empty.UpdateDetails);
 		}
 
 		[Fact]

@@ -248,6 +248,9 @@ public class ReviewUpdate : Panel
 	private void AdjustComponent()
 	{
 		logger.Finer("Adjusting UpdatePanel");
+		// a panel created with no update has nothing to lay out
+		if (updatedetails == null)
+			return;
 		SetNLSTexts();
 
 		//adjust fonts and sizes
