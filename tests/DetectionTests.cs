@@ -99,6 +99,20 @@ namespace Rendavan.Tests
 		}
 
 		[Fact]
+		public void DebugTraceJudgesTheRulesAsTheSearchDoes()
+		{
+			GUR2 gur = Gur("<Dependencies><_SystemVendor><Name>LENOVO</Name></_SystemVendor></Dependencies>");
+			Assert.True(gur.EvaluateDependencies(false));
+
+			// the applicability rules trace of debug mode, as GUR2 runs it
+			GurDebugger debugger = new GurDebugger(new EgatherParser(dir + "sysreco.XML"));
+			debugger.Start(dir + "RULES" + Path.DirectorySeparatorChar + "RULES.xml");
+			Node dependencies = Array.Find(debugger.root.GetSons(), n => n.Type == "Dependencies");
+			debugger.EvaluateNode(dependencies, true);
+			Assert.True(dependencies.Status);
+		}
+
+		[Fact]
 		public void MissingRulesMeanNotInstalledApplicableAndNoOverride()
 		{
 			GUR2 gur = Gur("");

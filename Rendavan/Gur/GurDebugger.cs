@@ -983,11 +983,11 @@ namespace Rendavan.Gur
                                 String[] value = new String[1];
                                 value[0] = n.GetSons()[i].NodeValue;
 
-                                n.GetSons()[i].Status = edm.EvalSupportedSystems(value);
+                                n.GetSons()[i].Status = edm.EvalSystemVendor(value);
                                 n.GetSons()[i].Eval = n.GetSons()[i].Status.ToString();
                                 arraySV[i] = value[0];
                             }
-                            n.Status = edm.EvalSupportedSystems(arraySV);
+                            n.Status = edm.EvalSystemVendor(arraySV);
                             n.Eval = n.Status.ToString();
                             break;
                         // "_CPUAddressWidth" evaluator
