@@ -284,7 +284,13 @@ namespace Rendavan.Tests
 				// the proxy given as host:port, and as a url
 				foreach (string proxyServer in new string[] { "127.0.0.1:" + port, "http://127.0.0.1:" + port })
 					ThroughProxy("squid", "-N -f " + Path.Combine(work, "squid.conf"), port, proxyServer, "update.rendavan.test",
-						delegate { Assert.Equal(CONNECTION_TYPE.PROXY, DownloadPkg1("http://update.rendavan.test:" + serverPort + "/pkg1.exe")); });
+						delegate
+						{
+							Assert.Equal(CONNECTION_TYPE.PROXY, DownloadPkg1("http://update.rendavan.test:" + serverPort + "/pkg1.exe"));
+							// the stored login's password is not kept as it is typed
+							using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritra\System Update\Preferences\UserSettings\Connection"))
+								Assert.NotEqual("secret", key.GetValue("Password"));
+						});
 			}
 			finally
 			{

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 using Rendavan.Util;
 using Rendavan.Util.Log;
@@ -267,6 +269,31 @@ namespace Rendavan.Environment
 		}
 
 		/// <summary>
+		/// A password as the registry keeps it: encrypted for the user who saves it (Windows data protection).
+		/// </summary>
+		private static string Protect(string password)
+		{
+			if (password == null || password.Length == 0)
+				return password;
+			return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+		}
+
+		/// <summary>
+		/// A password that the registry keeps; "" when this user did not save it.
+		/// </summary>
+		private static string Unprotect(string stored)
+		{
+			try
+			{
+				return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+			}
+			catch (Exception)
+			{
+				return "";
+			}
+		}
+
+		/// <summary>
 		/// Saves the settings written in this session to the registry store.
 		/// </summary>
 		public void closeEM()
@@ -393,7 +420,7 @@ namespace Rendavan.Environment
 		public bool RepositorySwitch { get; set; }
 
 		public string User { get { return Read(US_CONNECTION, "User", ""); } set { Write(US_CONNECTION, "User", value); } }
-		public string Password { get { return Read(US_CONNECTION, "Password", ""); } set { Write(US_CONNECTION, "Password", value); } }
+		public string Password { get { return Unprotect(Read(US_CONNECTION, "Password", "")); } set { Write(US_CONNECTION, "Password", Protect(value)); } }
 		public string CSMaxAttempts { get { return Read(US_CONNECTION, "CSMaxAttempts", "3"); } set { Write(US_CONNECTION, "CSMaxAttempts", value); } }
 
 		#endregion
