@@ -283,6 +283,8 @@ namespace Rendavan.Environment
 		/// </summary>
 		private static string Unprotect(string stored)
 		{
+			if (stored.Length == 0)
+				return stored;
 			try
 			{
 				return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
